@@ -1,6 +1,3 @@
-using FFImageLoading;
-using FFImageLoading.Cache;
-using FFImageLoading.Config;
 using Plugin.Connectivity;
 using Plugin.Connectivity.Abstractions;
 using Plugin.Settings;
@@ -16,11 +13,11 @@ using System.Globalization;
 using System.Threading.Tasks;
 using XLabs.Forms.Services;
 using XLabs.Ioc;
-using XLabs.Platform.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Device = Xamarin.Forms.Device;
 
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 namespace DrateRix
 {
     public partial class App : Application

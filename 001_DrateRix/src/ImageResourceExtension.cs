@@ -18,7 +18,7 @@ namespace DrateRix
             if (Source == null)
                 return null;
 
-            return ImageSource.FromResource(Source, null);
+            return ImageSource.FromResource(Source);
         }
     }
 }

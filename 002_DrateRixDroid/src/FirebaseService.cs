@@ -7,7 +7,6 @@ using Android.Util;
 using Android.Views;
 using AndroidX.Core.App;
 using Firebase.Messaging;
-using Plugin.CurrentActivity;
 using DrateRix.Enums;
 using DrateRix.Helpers;
 using DrateRix.Models;
@@ -87,7 +86,7 @@ namespace DrateRix.Droid
             CreateNotification(alert, badge);
             // Fire-and-forget, so the alert refresh runs off the messaging thread and its failures
             // are not observed here.
-            Task.Run(async () => await App.CurrentApp.UpdateAlerts());
+            Task.Run(async () => await App.CurrentApp.UpdateAlerts(null));
 
             // Update badge icon (android)
             BadgeHelper.UpdateBadge(badge);
@@ -149,19 +148,19 @@ namespace DrateRix.Droid
                 Intent intentAction = null;
                 // For web-page and phone-call alerts with empty action data, no branch matches and
                 // intentAction stays null.
-                if (alert.ActionType == ActionType.Open)
+                if (alert.ActionType == ActionType.AppLink)
                 {
                     intentAction = new Intent(this, typeof(MainActivity));
                     intentAction.PutExtra(ACTION_DATA, alert.SafeActionData);
                 }
                 else
-                if (alert.ActionType == Enums.ActionType.WebPage && !string.IsNullOrEmpty(alert.ActionData))
+                if (alert.ActionType == Enums.ActionType.WebLink && !string.IsNullOrEmpty(alert.ActionData))
                 {
                     intentAction = new Intent(Intent.ActionView);
                     intentAction.SetData(Android.Net.Uri.Parse(alert.SafeActionData));
                 }
                 else
-                if (alert.ActionType == Enums.ActionType.PhoneCall && !string.IsNullOrEmpty(alert.ActionData))
+                if (alert.ActionType == Enums.ActionType.PhoneLink && !string.IsNullOrEmpty(alert.ActionData))
                 {
                     intentAction = new Intent(Intent.ActionDial);
                     intentAction.SetData(Android.Net.Uri.Parse(alert.SafeActionData));

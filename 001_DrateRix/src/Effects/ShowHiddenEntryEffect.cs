@@ -8,6 +8,6 @@ namespace DrateRix.Effects
         /// The resolved effect name is group plus effect name, so platform effects must export that
         /// exact pair.
         /// </summary>
-        public ShowHiddenEntryEffect() : base("Effects.ShowHiddenEntryEffect") { }
+        public ShowHiddenEntryEffect() : base("DrateRix.ShowHiddenEntryEffect") { }
     }
 }

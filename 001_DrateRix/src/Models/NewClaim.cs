@@ -4,8 +4,6 @@ using DrateRix.Resources;
 using System;
 using XLabs.Data;
 using XLabs.Ioc;
-using XLabs.Platform.Mvvm;
-using XLabs.Platform.Services;
 
 namespace DrateRix.Models
 {

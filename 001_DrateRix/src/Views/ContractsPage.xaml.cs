@@ -35,19 +35,19 @@ namespace DrateRix.Views
 
                 // Menu rows are told apart by their localized caption, so a caption that matches
                 // none of these opens nothing.
-                if (contract.Caption == Resources.AppResources.CurrentPoliciesCaption)
+                if (contract.Caption == DrateRix.Resources.AppResources.CurrentPoliciesCaption)
                 {
                     Navigation.PushAsync(new PoliciesPage(false));
                 }
-                else if (contract.Caption == Resources.AppResources.CurrentReceiptsCaption)
+                else if (contract.Caption == DrateRix.Resources.AppResources.CurrentReceiptsCaption)
                 {
                     Navigation.PushAsync(new ReceiptsPage());
                 }
-                else if (contract.Caption == Resources.AppResources.CurrentClaimsCaption)
+                else if (contract.Caption == DrateRix.Resources.AppResources.CurrentClaimsCaption)
                 {
                     Navigation.PushAsync(new ClaimsPage());
                 }
-                else if (contract.Caption == Resources.AppResources.CurrentRequestsCaption)
+                else if (contract.Caption == DrateRix.Resources.AppResources.CurrentRequestsCaption)
                 {
                     Navigation.PushAsync(new RequestsPage(true));
                 }

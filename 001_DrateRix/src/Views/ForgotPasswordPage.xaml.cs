@@ -3,8 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using XLabs.Ioc;
 using DrateRix.Data;
-using DrateRix.Extensions;
-using DrateRix.PushNotification;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using Plugin.Settings;

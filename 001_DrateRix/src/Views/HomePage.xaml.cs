@@ -563,7 +563,7 @@ namespace DrateRix.Views
                 var vm = new NewRequestViewModel(request);
 
                 request = await vm.GetNewRequestFromGeneral();
-                if (request != null && request.Type != RequestType.None)
+                if (request != null && request.Type != RequestType.Unknown)
                 {
                     await Navigation.PushAsync(new NewRequestPage(request));
                 }

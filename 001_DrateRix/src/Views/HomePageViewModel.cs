@@ -1,14 +1,10 @@
 using System;
 using Xamarin.Forms;
-using DrateRix.ViewModels.Helper;
 using DrateRix.Helpers;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using DrateRix.Models;
-using DrateRix.Services.Base;
-using DrateRix.Webservices;
 using DrateRix.Enums;
-using XLabs;
 using XLabs.Forms.Mvvm;
 using XLabs.Forms.Services;
 using XLabs.Ioc;

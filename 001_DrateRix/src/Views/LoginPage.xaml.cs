@@ -1,4 +1,3 @@
-using ModernHttpClient;
 using Plugin.Settings;
 using Plugin.Toasts;
 using DrateRix.Data;

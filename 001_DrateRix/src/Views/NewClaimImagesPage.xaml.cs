@@ -32,9 +32,9 @@ namespace DrateRix.Views
         /// <param name="e">Event.</param>
         async void OnPrevious(object sender, EventArgs e)
         {
-            // Only Auto policies have a driver step, so Back from photos skips it for any other
+            // Only Motor policies have a driver step, so Back from photos skips it for any other
             // type.
-            if ((BindingContext as NewClaimViewModel).NewClaim.Policy.Type == PolicyType.Auto)
+            if ((BindingContext as NewClaimViewModel).NewClaim.Policy.Type == Enums.PolicyType.Motor)
             {
                 await Navigation.PushAsync(new NewClaimDriverPage(BindingContext as NewClaimViewModel));
             }

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using XLabs.Platform.Device;
 using XLabs.Platform.Services.Geolocation;
-using XLabs.Serialization;
 using FFImageLoading.Forms;
 using DrateRix.Models;
 using DrateRix.ViewModels;
@@ -108,7 +107,7 @@ namespace DrateRix.Views
             if (isValid)
 			{
 				// Car policies go on to the driver step. All other policy types go on to images.
-				if (((NewClaimViewModel)this.BindingContext).NewClaim.Policy.Type == InsuranceType.Car)
+				if (((NewClaimViewModel)this.BindingContext).NewClaim.Policy.Type == Enums.PolicyType.Motor)
 				{
 					await Navigation.PushAsync(new NewClaimDriverPage((NewClaimViewModel)this.BindingContext));
 				}

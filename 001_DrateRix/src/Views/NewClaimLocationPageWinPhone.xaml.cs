@@ -1,10 +1,8 @@
 using System;
-using System.Diagnostics;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using XLabs.Platform.Device;
 using XLabs.Platform.Services.Geolocation;
-using XLabs.Serialization;
 using FFImageLoading.Forms;
 using DrateRix.Models;
 using DrateRix.ViewModels;
@@ -50,7 +48,7 @@ namespace DrateRix.Views
         /// </summary>
         async void OnNext(object sender, EventArgs e)
         {
-            if (((NewClaimViewModel)this.BindingContext).NewClaim.Policy.Type == InsuranceType.Car)
+            if (((NewClaimViewModel)this.BindingContext).NewClaim.Policy.Type == Enums.PolicyType.Motor)
             {
                 await Navigation.PushAsync(new NewClaimDriverPage((NewClaimViewModel)this.BindingContext));
             }

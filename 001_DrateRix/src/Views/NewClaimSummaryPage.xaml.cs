@@ -2,8 +2,6 @@ using System;
 using Plugin.Toasts;
 using Xamarin.Forms;
 using XLabs.Platform.Device;
-using XLabs.Platform.Services.Media;
-using XLabs.Serialization;
 using DrateRix.Models;
 using DrateRix.ViewModels;
 using DrateRix.Helpers;

@@ -5,7 +5,6 @@ using DrateRix.Enums;
 using DrateRix.ViewModels;
 using DrateRix.Resources;
 using System.Threading.Tasks;
-using XLabs.Forms.Controls;
 using DrateRix.Helpers;
 
 namespace DrateRix.Views

@@ -106,8 +106,8 @@ namespace DrateRix.Views
                 Style = Application.Current.Resources["TextLabelStyle"] as Style
             };
 
-            grid.Children.Add(descriptionTitleLabel, column: 0, row: 0);
-            grid.Children.Add(descriptionLabel, column: 1, row: 0);
+            grid.Children.Add(descriptionTitleLabel, left: 0, top: 0);
+            grid.Children.Add(descriptionLabel, left: 1, top: 0);
 
             Device.BeginInvokeOnMainThread(() => this.RisksLayout.Children.Add(grid));
         }
@@ -143,9 +143,9 @@ namespace DrateRix.Views
                 Style = Application.Current.Resources["CaptionLabelStyle"] as Style
             };
 
-            grid.Children.Add(coverageLabel, column: 0, row: 0);
-            grid.Children.Add(capitalLabel, column: 1, row: 0);
-            grid.Children.Add(exemptionLabel, column: 2, row: 0);
+            grid.Children.Add(coverageLabel, left: 0, top: 0);
+            grid.Children.Add(capitalLabel, left: 1, top: 0);
+            grid.Children.Add(exemptionLabel, left: 2, top: 0);
 
             // Row 0 holds the captions, so coverage rows start at 1; each needs its own Auto row
             // added first.
@@ -174,9 +174,9 @@ namespace DrateRix.Views
                     HorizontalTextAlignment = TextAlignment.Center
                 };
 
-                grid.Children.Add(coveragelabel, column: 0, row: count);
-                grid.Children.Add(capitalValueLabel, column: 1, row: count);
-                grid.Children.Add(exemptionValueLabel, column: 2, row: count);
+                grid.Children.Add(coveragelabel, left: 0, top: count);
+                grid.Children.Add(capitalValueLabel, left: 1, top: count);
+                grid.Children.Add(exemptionValueLabel, left: 2, top: count);
 
                 count++;
             }

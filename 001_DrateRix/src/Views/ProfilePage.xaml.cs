@@ -25,11 +25,11 @@ namespace DrateRix.Views
 					var url =
 						String.Format("{0}{2}/ChangePassword.mvc/ChangePassword/?ec_Culture={1}&IsApp=True",
 							App.CurrentApp.Configuration.ServicesUrl,
-							Resources.AppResources.Culture.Name,
+							DrateRix.Resources.AppResources.Culture.Name,
 							App.CurrentApp.Configuration.ServicesSubdomainEClient ?? ConstantsBroker.eClientSubFolderUrl);
 
 					var cookies = new Data.Services().GetCookies();
-					Navigation.PushAsync(new WebsiteView(url, Resources.AppResources.ChangePassword, cookies));
+					Navigation.PushAsync(new WebsiteView(url, DrateRix.Resources.AppResources.ChangePassword, cookies));
 
 					// On Android the page is popped and pushed again with freshly read cookies.
 					if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android)
@@ -37,7 +37,7 @@ namespace DrateRix.Views
 						Navigation.PopAsync();
 
 						cookies = new Data.Services().GetCookies();
-						Navigation.PushAsync(new WebsiteView(url, Resources.AppResources.ChangePassword, cookies));
+						Navigation.PushAsync(new WebsiteView(url, DrateRix.Resources.AppResources.ChangePassword, cookies));
 					}
 				})
 			});
@@ -90,8 +90,8 @@ namespace DrateRix.Views
 
 			if (languageWarning)
 			{
-				await DisplayAlert(Resources.AppResources.LanguageChangeTitle, Resources.AppResources.LanguageChangeText,
-					Resources.AppResources.OKButton);
+				await DisplayAlert(DrateRix.Resources.AppResources.LanguageChangeTitle, DrateRix.Resources.AppResources.LanguageChangeText,
+					DrateRix.Resources.AppResources.OKButton);
 			}
 
 			indicatorContainer.IsVisible = false;
@@ -107,12 +107,12 @@ namespace DrateRix.Views
 			if (Xamarin.Forms.Device.RuntimePlatform == "Android" || Xamarin.Forms.Device.RuntimePlatform == "iOS")
 			{
 				var result = await toastNotificator.Notify(ToastNotificationType.Success,
-				Resources.AppResources.SaveProfileTitle, Resources.AppResources.SaveProfileText, TimeSpan.FromSeconds(5));
+				DrateRix.Resources.AppResources.SaveProfileTitle, DrateRix.Resources.AppResources.SaveProfileText, TimeSpan.FromSeconds(5));
 			}
 			else
 			{
-				await App.CurrentApp.MainPage.DisplayAlert(Resources.AppResources.SaveProfileTitle,
-					Resources.AppResources.SaveProfileText, Resources.AppResources.OKButton);
+				await App.CurrentApp.MainPage.DisplayAlert(DrateRix.Resources.AppResources.SaveProfileTitle,
+					DrateRix.Resources.AppResources.SaveProfileText, DrateRix.Resources.AppResources.OKButton);
 			}
 		}
 

@@ -1,6 +1,4 @@
-using Android.Net.Http;
 using Android.Webkit;
-using Java.Net;
 using System;
 using System.Linq;
 using System.Net;
@@ -10,11 +8,6 @@ using DrateRix.Helpers;
 
 using AWebView = Android.Webkit.WebView;
 using FWebView = Xamarin.Forms.WebView;
-using AWebViewClient = Android.Webkit.WebViewClient;
-using AWebChromeClient = Android.Webkit.WebChromeClient;
-using AHttpAuthHandler = Android.Webkit.HttpAuthHandler;
-using AErrorCode = Android.Webkit.ClientError;
-using ClientCertRequest = Android.Webkit.ClientCertRequest;
 using CookieManager = Android.Webkit.CookieManager;
 
 using Xamarin.Forms.Platform.Android;

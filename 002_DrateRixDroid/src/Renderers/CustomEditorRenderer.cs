@@ -7,7 +7,6 @@ using Android.Widget;
 using DrateRix.Droid.Renderers;
 using System;
 using System.ComponentModel;
-using System.Runtime.Remoting.Contexts;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

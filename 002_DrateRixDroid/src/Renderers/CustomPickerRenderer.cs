@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using DrateRix.Droid.Renderers;
 using System;
-using System.Runtime.Remoting.Contexts;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

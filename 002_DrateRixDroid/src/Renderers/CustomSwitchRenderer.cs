@@ -5,7 +5,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using DrateRix.Droid.Renderers;
-using System.Runtime.Remoting.Contexts;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
