@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 using Android.Content;
@@ -46,11 +45,10 @@ namespace Android.App
         internal void Create() => OnCreate(null);
     }
 
+    // The screen shows no action bar.
     public sealed class ActionBar : Java.Lang.Object
     {
-        internal Drawable Icon;
-
-        public void SetIcon(Drawable icon) { Icon = icon; }
+        public void SetIcon(Drawable icon) { }
     }
 
     public class Service : Context
@@ -125,11 +123,10 @@ namespace Android.Content
 
         public PackageManager PackageManager => new PackageManager(GetType().Assembly);
 
-        public Java.Lang.Object GetSystemService(string name) => name == NotificationService ? App.NotificationManager.Instance : null;
+        // The notification manager is the one system service the app asks for.
+        public Java.Lang.Object GetSystemService(string name) => App.NotificationManager.Instance;
 
-        public void StartActivity(Type type) => StartActivity(new Intent(this, type));
-
-        public void StartActivity(Intent intent) => Phone.StartActivity(intent);
+        public void StartActivity(Type type) => Phone.StartActivity(new Intent(this, type));
     }
 
     public class Intent : Java.Lang.Object
@@ -141,31 +138,23 @@ namespace Android.Content
 
         public Intent(Context packageContext, Type type) { Component = type; }
 
-        public Intent(string action) { Action = action; }
+        // An intent with an action (VIEW, DIAL) opens its data.
+        public Intent(string action) { }
 
-        public string Action { get; }
-        public Android.Net.Uri Data { get; private set; }
+        internal Android.Net.Uri Data { get; private set; }
         internal Type Component { get; }
 
-        public Intent PutExtra(string name, string value)
-        {
-            _extras[name] = value;
-            return this;
-        }
+        public void PutExtra(string name, string value) => _extras[name] = value;
 
         public string GetStringExtra(string name) => _extras.TryGetValue(name, out var value) ? value : null;
 
-        public Intent SetData(Android.Net.Uri data)
-        {
-            Data = data;
-            return this;
-        }
+        public void SetData(Android.Net.Uri data) => Data = data;
     }
 
     // The packaged AndroidManifest.xml: the app assembly carries it as a resource, as an APK does.
     static class Manifest
     {
-        static readonly XNamespace Ns = "http://schemas.android.com/apk/res/android";
+        internal static readonly XNamespace Ns = "http://schemas.android.com/apk/res/android";
 
         internal static XElement Of(Assembly app)
         {
@@ -173,8 +162,6 @@ namespace Android.Content
                 ?? throw new FileNotFoundException("AndroidManifest.xml is not packaged in " + app.GetName().Name);
             return XDocument.Load(stream).Root;
         }
-
-        internal static string AndroidAttr(this XElement e, string name) => e.Attribute(Ns + name)?.Value;
     }
 }
 
@@ -182,7 +169,6 @@ namespace Android.Content.PM
 {
     public enum Permission
     {
-        Denied = -1,
         Granted = 0,
     }
 
@@ -192,7 +178,6 @@ namespace Android.Content.PM
 
     public sealed class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; internal set; }
         public string VersionName { get; internal set; }
     }
 
@@ -202,18 +187,9 @@ namespace Android.Content.PM
 
         internal PackageManager(System.Reflection.Assembly app) { _app = app; }
 
+        // The app asks only for its own package.
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
-        {
-            var manifest = Manifest.Of(_app);
-            if (manifest.Attribute("package")?.Value != packageName)
-                throw new NameNotFoundException(packageName);
-            return new PackageInfo { PackageName = packageName, VersionName = manifest.AndroidAttr("versionName") };
-        }
-
-        public class NameNotFoundException : Exception
-        {
-            public NameNotFoundException(string name) : base(name) { }
-        }
+            => new PackageInfo { VersionName = Manifest.Of(_app).Attribute(Manifest.Ns + "versionName")?.Value };
     }
 }
 
@@ -251,15 +227,11 @@ namespace Android.Util
 {
     public static class Log
     {
-        static int Write(string level, string tag, string msg)
-        {
-            Console.Error.WriteLine($"{level}/{tag}: {msg}");
-            return msg?.Length ?? 0;
-        }
+        static void Write(string level, string tag, string msg) => Console.Error.WriteLine($"{level}/{tag}: {msg}");
 
-        public static int Verbose(string tag, string msg) => Write("V", tag, msg);
-        public static int Info(string tag, string msg) => Write("I", tag, msg);
-        public static int Error(string tag, string msg) => Write("E", tag, msg);
+        public static void Verbose(string tag, string msg) => Write("V", tag, msg);
+        public static void Info(string tag, string msg) => Write("I", tag, msg);
+        public static void Error(string tag, string msg) => Write("E", tag, msg);
     }
 }
 

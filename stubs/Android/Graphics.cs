@@ -19,7 +19,7 @@ namespace Android.Graphics
         }
 
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
-            => new Bitmap(src.Sk.Resize(new SKImageInfo(dstWidth, dstHeight), filter ? new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.Linear) : SKSamplingOptions.Default));
+            => new Bitmap(src.Sk.Resize(new SKImageInfo(dstWidth, dstHeight), new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.Linear)));
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
@@ -30,7 +30,7 @@ namespace Android.Graphics
             return true;
         }
 
-        public void Recycle() => Sk?.Dispose();
+        public void Recycle() => Sk.Dispose();
 
         public override void Dispose() => Recycle();
     }

@@ -15,9 +15,7 @@ namespace Java.Lang
 
     public sealed class Class : Object
     {
-        public Type Type { get; private set; }
-
-        public static Class FromType(Type type) => new Class { Type = type };
+        public static Class FromType(Type type) => new Class();
     }
 }
 

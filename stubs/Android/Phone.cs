@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -14,7 +13,6 @@ using Android.Content;
 using Firebase.Messaging;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using Xamarin.Forms.Platform.Android;
 
 namespace DrateRix.Stubs
 {
@@ -67,9 +65,10 @@ namespace DrateRix.Stubs
             var token = Path.Combine(Home, ".fcm_token");
             if (!File.Exists(token))
             {
-                File.WriteAllText(token, Guid.NewGuid().ToString("N") + ":" + Guid.NewGuid().ToString("N"));
+                var fcm = Guid.NewGuid().ToString("N") + ":" + Guid.NewGuid().ToString("N");
+                File.WriteAllText(token, fcm);
                 foreach (var service in Services())
-                    Task.Run(() => service.OnNewToken(File.ReadAllText(token))).Wait();
+                    Task.Run(() => service.OnNewToken(fcm)).Wait();
             }
             WaitIdle();
             return Invoke(Screen);
@@ -132,7 +131,12 @@ namespace DrateRix.Stubs
                     listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
                     {
                         if (e.Key.EndsWith(".Start"))
+                        {
+                            // With the network off no connection gets out of the phone.
+                            if (!PhoneState.IsConnected)
+                                throw new System.Net.Http.HttpRequestException("Network is unreachable");
                             Interlocked.Increment(ref _httpInFlight);
+                        }
                         else if (e.Key.EndsWith(".Stop"))
                             Interlocked.Decrement(ref _httpInFlight);
                         Touch();
@@ -186,9 +190,7 @@ namespace DrateRix.Stubs
             }
         }
 
-        internal static void Post(Action action) => Post(action, false);
-
-        static void Post(Action action, bool quiet)
+        internal static void Post(Action action, bool quiet = false)
         {
             Interlocked.Increment(ref _pending);
             Queue.Add((action, quiet));
@@ -207,7 +209,7 @@ namespace DrateRix.Stubs
             return tcs.Task.GetAwaiter().GetResult();
         }
 
-        static void Invoke(Action action) => Invoke(() => { action(); return 0; });
+        static void Invoke(Action action, bool quiet = false) => Invoke(() => { action(); return 0; }, quiet);
 
         // Idle: nothing on the main thread and no request in flight for half a second (at most a minute).
         static void WaitIdle()
@@ -215,7 +217,7 @@ namespace DrateRix.Stubs
             var deadline = Stopwatch.GetTimestamp() + Stopwatch.Frequency * 60;
             while (Stopwatch.GetTimestamp() < deadline)
             {
-                var sync = Task.Run(() => Invoke(() => { Sync(); return 0; }, true));
+                var sync = Task.Run(() => Invoke(Sync, true));
                 sync.Wait(TimeSpan.FromSeconds(1));
                 var quietFor = Stopwatch.GetTimestamp() - Interlocked.Read(ref _lastActivity);
                 if (sync.IsCompleted && _pending == 0 && _httpInFlight == 0 && quietFor >= Stopwatch.Frequency / 2)
@@ -227,10 +229,6 @@ namespace DrateRix.Stubs
         sealed class MainContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state) => Phone.Post(() => d(state));
-
-            public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
-
-            public override SynchronizationContext CreateCopy() => this;
         }
 
         sealed class Observer<T> : IObserver<T>
@@ -251,9 +249,10 @@ namespace DrateRix.Stubs
         // Loads the given assembly (or every one beside the phone) and all they reference; returns those built on the phone's API.
         internal static List<Assembly> LoadReferences(Assembly root)
         {
+            bool OnPhone(Assembly a) => a.GetReferencedAssemblies().Any(r => r.Name == typeof(Phone).Assembly.GetName().Name);
             var roots = root != null ? new[] { root } : Directory.GetFiles(AppContext.BaseDirectory, "*.dll")
                 .Select(f => { try { return Assembly.Load(AssemblyName.GetAssemblyName(f)); } catch { return null; } })
-                .Where(a => a != null && a.GetReferencedAssemblies().Any(r => r.Name == typeof(Phone).Assembly.GetName().Name));
+                .Where(a => a != null && OnPhone(a));
             var seen = new List<Assembly>();
             var todo = new Stack<Assembly>(roots);
             while (todo.Count > 0)
@@ -265,7 +264,7 @@ namespace DrateRix.Stubs
                 foreach (var r in a.GetReferencedAssemblies())
                     try { todo.Push(Assembly.Load(r)); } catch { }
             }
-            return seen.Where(a => a.GetReferencedAssemblies().Any(r => r.Name == typeof(Phone).Assembly.GetName().Name)).ToList();
+            return seen.Where(OnPhone).ToList();
         }
 
         internal static void StartActivity(Intent intent)

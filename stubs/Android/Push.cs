@@ -26,39 +26,30 @@ namespace WindowsAzure.Messaging
     public class Registration : Java.Lang.Object
     {
         public string PNSHandle { get; internal set; }
-        internal string[] Tags;
     }
 
     public sealed class TemplateRegistration : Registration
     {
-        internal string TemplateName;
     }
 
     public sealed class NotificationHub : Java.Lang.Object
     {
-        // The hub's registrations, one native and one per template name for each handle.
-        internal static readonly List<Registration> Registrations = new List<Registration>();
         readonly string _path;
 
         public NotificationHub(string notificationHubPath, string connectionString, Context context) { _path = notificationHubPath; }
 
-        T Keep<T>(T registration, string what) where T : Registration
+        // The hub shows each registration with its tags.
+        T Show<T>(T registration, string what, string[] tags) where T : Registration
         {
-            lock (Registrations)
-            {
-                Registrations.RemoveAll(r => r.PNSHandle == registration.PNSHandle && r.GetType() == registration.GetType()
-                    && (r as TemplateRegistration)?.TemplateName == (registration as TemplateRegistration)?.TemplateName);
-                Registrations.Add(registration);
-            }
-            Phone.Event($"hub {_path}: {what} [{string.Join(", ", registration.Tags)}]");
+            Phone.Event($"hub {_path}: {what} [{string.Join(", ", tags)}]");
             return registration;
         }
 
         public Registration Register(string pnsHandle, params string[] tags)
-            => Keep(new Registration { PNSHandle = pnsHandle, Tags = tags }, "registered");
+            => Show(new Registration { PNSHandle = pnsHandle }, "registered", tags);
 
         public TemplateRegistration RegisterTemplate(string pnsHandle, string templateName, string template, params string[] tags)
-            => Keep(new TemplateRegistration { PNSHandle = pnsHandle, TemplateName = templateName, Tags = tags }, "template " + templateName);
+            => Show(new TemplateRegistration { PNSHandle = pnsHandle }, "template " + templateName, tags);
     }
 }
 
@@ -66,13 +57,10 @@ namespace AndroidX.Core.App
 {
     public class NotificationCompat : Java.Lang.Object
     {
-        public class Style : Java.Lang.Object
+        public sealed class BigTextStyle : Java.Lang.Object
         {
             internal string Summary;
-        }
 
-        public sealed class BigTextStyle : Style
-        {
             public BigTextStyle BigText(string cs) => this;
             public BigTextStyle SetBigContentTitle(string title) => this;
             public BigTextStyle SetSummaryText(string cs) { Summary = cs; return this; }
@@ -81,23 +69,18 @@ namespace AndroidX.Core.App
         public sealed class Builder : Java.Lang.Object
         {
             readonly Notification _n = new Notification();
-            Style _style;
 
             public Builder(Context context, string channelId) { }
 
             public Builder SetContentText(string text) { _n.Text = text; return this; }
             public Builder SetContentTitle(string title) { _n.Title = title; return this; }
             public Builder SetSmallIcon(int icon) => this;
-            public Builder SetStyle(Style style) { _style = style; return this; }
+            public Builder SetStyle(BigTextStyle style) { _n.Summary = style.Summary; return this; }
             public Builder SetShowWhen(bool show) => this;
             public Builder SetChannelId(string channelId) => this;
             public Builder SetContentIntent(PendingIntent intent) { _n.ContentIntent = intent; return this; }
 
-            public Notification Build()
-            {
-                _n.Summary = _style?.Summary;
-                return _n;
-            }
+            public Notification Build() => _n;
         }
     }
 }

@@ -13,13 +13,7 @@ using Xamarin.Forms.Platform.Android;
 using AView = Android.Views.View;
 using AWebView = Android.Webkit.WebView;
 
-[assembly: ExportRenderer(typeof(Entry), typeof(EntryRenderer))]
-[assembly: ExportRenderer(typeof(Editor), typeof(EditorRenderer))]
-[assembly: ExportRenderer(typeof(Picker), typeof(PickerRenderer))]
-[assembly: ExportRenderer(typeof(DatePicker), typeof(DatePickerRenderer))]
-[assembly: ExportRenderer(typeof(Switch), typeof(SwitchRenderer))]
-[assembly: ExportRenderer(typeof(Label), typeof(LabelRenderer))]
-[assembly: ExportRenderer(typeof(NavigationPage), typeof(NavigationRenderer))]
+// The app registers its own renderers for the other controls.
 [assembly: ExportRenderer(typeof(WebView), typeof(WebViewRenderer))]
 
 namespace Xamarin.Forms.Platform.Android
@@ -37,20 +31,15 @@ namespace Xamarin.Forms.Platform.Android
 
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
-        {
-            OldElement = oldElement;
-            NewElement = newElement;
-        }
+        internal ElementChangedEventArgs(TElement newElement) { NewElement = newElement; }
 
-        public TElement OldElement { get; }
+        // A renderer gets its element once, so there is no old one.
+        public TElement OldElement => null;
         public TElement NewElement { get; }
     }
 
     public interface IVisualElementRenderer : IRegisterable
     {
-        VisualElement Element { get; }
-        AView View { get; }
         void SetElement(VisualElement element);
     }
 
@@ -68,20 +57,16 @@ namespace Xamarin.Forms.Platform.Android
         protected VisualElementRenderer() : base(Forms.Context) { }
 
         public TElement Element { get; private set; }
-        VisualElement IVisualElementRenderer.Element => Element;
-        public AView View => this;
         internal virtual AView NativeControl => this;
         AView INativeControl.NativeControl => NativeControl;
 
+        // The phone gives each element its own renderer, once.
         public void SetElement(VisualElement element)
         {
-            var old = Element;
-            if (old != null)
-                old.PropertyChanged -= OnElementPropertyChanged;
             Element = (TElement)element;
             Element.PropertyChanged += OnElementPropertyChanged;
-            OnElementChanged(new ElementChangedEventArgs<TElement>(old, Element));
-            EffectUtilities.RegisterEffectControlProvider(this, old, Element);
+            OnElementChanged(new ElementChangedEventArgs<TElement>(Element));
+            EffectUtilities.RegisterEffectControlProvider(this, null, Element);
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
@@ -103,13 +88,10 @@ namespace Xamarin.Forms.Platform.Android
         public TNativeView Control { get; private set; }
         internal override AView NativeControl => Control;
 
-        protected void SetNativeControl(TNativeView control) => Control = control;
-
         protected override void OnElementChanged(ElementChangedEventArgs<TView> e)
         {
             base.OnElementChanged(e);
-            if (Control == null)
-                SetNativeControl(CreateNativeControl());
+            Control = CreateNativeControl();
             Update();
         }
 
@@ -143,8 +125,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (property == null || property == InputView.TextProperty.PropertyName)
                 Control.Text = Element.Text;
-            if (property == null || property == InputView.PlaceholderProperty.PropertyName)
-                Control.Hint = Element.Placeholder;
         }
     }
 
@@ -167,10 +147,7 @@ namespace Xamarin.Forms.Platform.Android
         protected override EditText CreateNativeControl() => new EditText(Context);
 
         internal override void Update(string property = null)
-        {
-            Control.Hint = Element.Title;
-            Control.Text = Element.SelectedIndex >= 0 && Element.SelectedIndex < Element.Items.Count ? Element.Items[Element.SelectedIndex] : "";
-        }
+            => Control.Text = Element.SelectedIndex >= 0 && Element.SelectedIndex < Element.Items.Count ? Element.Items[Element.SelectedIndex] : "";
     }
 
     public class DatePickerRenderer : ViewRenderer<DatePicker, EditText>
@@ -198,9 +175,8 @@ namespace Xamarin.Forms.Platform.Android
 
         internal override void Update(string property = null)
         {
-            if (property == null || property == Label.TextProperty.PropertyName || property == Label.FormattedTextProperty.PropertyName
-                || property == Label.TextTransformProperty.PropertyName)
-                Control.Text = TextTransformUtilites.GetTransformedText(Element.FormattedText?.ToString() ?? Element.Text, Element.TextTransform);
+            if (property == null || property == Label.TextProperty.PropertyName || property == Label.FormattedTextProperty.PropertyName)
+                Control.Text = Element.FormattedText?.ToString() ?? Element.Text;
         }
     }
 
@@ -214,7 +190,7 @@ namespace Xamarin.Forms.Platform.Android
                 Element.Source?.Load(this);
         }
 
-        public void LoadHtml(string html, string baseUrl) => Control.LoadDataWithBaseURL(baseUrl, html, "text/html", "UTF-8", null);
+        public void LoadHtml(string html, string baseUrl) => Control.LoadDataWithBaseURL(baseUrl, html);
 
         public void LoadUrl(string url) => Control.LoadUrl(url);
     }

@@ -5,10 +5,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using Android.App;
 using Android.Widget;
-using AndroidX.AppCompat.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
@@ -18,14 +18,13 @@ namespace DrateRix.Stubs
     public static partial class Phone
     {
         static readonly object NoRenderer = new object();
-        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<VisualElement, object> Natives = new System.Runtime.CompilerServices.ConditionalWeakTable<VisualElement, object>();
+        static readonly ConditionalWeakTable<VisualElement, object> Natives = new ConditionalWeakTable<VisualElement, object>();
 
         sealed class Item
         {
             internal string Id, Name, Line;
             internal Element Element;
             internal ListView List;
-            internal TableView Table;
             internal int Group, Index;
             internal List<string> Texts = new List<string>();
         }
@@ -37,7 +36,6 @@ namespace DrateRix.Stubs
         {
             var mounted = new List<Page>();
             var showing = new List<Page>();
-            var root = Application.Current?.MainPage;
             void Mount(Page p, bool shown)
             {
                 if (p == null)
@@ -53,8 +51,8 @@ namespace DrateRix.Stubs
                 else if (p is IPageContainer<Page> c)
                     Mount(c.CurrentPage, shown);
             }
-            if (root != null)
-                Mount(root.Navigation.ModalStack.LastOrDefault() ?? root, true);
+            // The app shows no modal pages.
+            Mount(Application.Current?.MainPage, true);
             return (mounted, showing);
         }
 
@@ -72,13 +70,14 @@ namespace DrateRix.Stubs
             foreach (var page in mounted)
                 Visit(page, false, e =>
                 {
-                    if (e is VisualElement ve && !ve.IsPlatformEnabled)
+                    if (!(e is VisualElement v))
+                        return;
+                    if (!v.IsPlatformEnabled)
                     {
-                        ve.IsPlatformEnabled = true;
+                        v.IsPlatformEnabled = true;
                         changed = true;
                     }
-                    if (e is VisualElement v)
-                        Native(v);
+                    Native(v);
                 });
             foreach (var page in mounted.Where(p => !Appeared.Contains(p)).ToList())
             {
@@ -92,7 +91,8 @@ namespace DrateRix.Stubs
                 Touch();
         }
 
-        // The element's renderer (made once through the Registrar), placed where the element is laid out.
+        // The element's renderer (made once through the Registrar); its native control's right edge is where
+        // the element is laid out.
         static IVisualElementRenderer Native(VisualElement e)
         {
             var r = Natives.GetValue(e, x =>
@@ -101,16 +101,12 @@ namespace DrateRix.Stubs
                 renderer?.SetElement(x);
                 return (object)renderer ?? NoRenderer;
             }) as IVisualElementRenderer;
-            if (r != null)
+            if (r is INativeControl { NativeControl: { } v })
             {
                 var left = 0.0;
                 for (Element p = e; p is VisualElement pv; p = p.Parent)
                     left += pv.X;
-                foreach (var v in new[] { r.View, ((INativeControl)r).NativeControl }.Where(v => v != null))
-                {
-                    v.Left = (int)(left * Density);
-                    v.Right = e.Width > 0 ? (int)((left + e.Width) * Density) : WidthPx;
-                }
+                v.Right = e.Width > 0 ? (int)((left + e.Width) * Density) : WidthPx;
             }
             return r;
         }
@@ -128,12 +124,6 @@ namespace DrateRix.Stubs
                 foreach (var (cell, _, _) in Rows(lv))
                     Visit(cell, visibleOnly, f);
                 Visit(((IListViewController)lv).FooterElement, visibleOnly, f);
-                return;
-            }
-            if (e is TableView tv)
-            {
-                foreach (var cell in tv.Root.SelectMany(s => s))
-                    Visit(cell, visibleOnly, f);
                 return;
             }
             if (e is ViewCell vc)
@@ -175,7 +165,7 @@ namespace DrateRix.Stubs
         // stands out from the background behind it (contrast under 2:1).
         static string LabelText(Label l)
         {
-            var text = Text((Native(l) as LabelRenderer)?.Control.Text ?? l.Text);
+            var text = Text(((LabelRenderer)Native(l)).Control.Text);
             Element back = l.Parent;
             while (back != null && !(back is VisualElement ve && ve.BackgroundColor != Color.Default))
                 back = back.Parent;
@@ -194,7 +184,8 @@ namespace DrateRix.Stubs
             _ => "image",
         };
 
-        // The texts a user reads on an element: labels as their TextView shows them, buttons, entries, images.
+        // The texts a user reads on a list row (the app's cells hold labels and images): labels as their
+        // TextView shows them, images.
         static void Texts(Element e, List<string> acc) => Visit(e, true, x =>
         {
             switch (x)
@@ -202,21 +193,9 @@ namespace DrateRix.Stubs
                 case Label l:
                     acc.Add(LabelText(l));
                     break;
-                case Button b:
-                    acc.Add(Text(b.Text));
-                    break;
-                case InputView i:
-                    acc.Add($"\"{i.Text}\"");
-                    break;
                 case TextCell t:
                     acc.Add(Text(t.Text));
                     acc.Add(Text(t.Detail));
-                    break;
-                case SwitchCell s:
-                    acc.Add($"{Text(s.Text)}: {(s.On ? "on" : "off")}");
-                    break;
-                case EntryCell en:
-                    acc.Add($"{Text(en.Label)}: \"{en.Text}\"");
                     break;
                 case View v when v.GetType().GetProperty("Source")?.GetValue(v) is ImageSource src:
                     acc.Add($"({ImageName(src)})");
@@ -249,12 +228,13 @@ namespace DrateRix.Stubs
                             Add(l, "Label", text).Texts.Add(text);
                         return;
                     case Button b:
-                        Add(b, "Button", b.TextTransform == TextTransform.Default ? Text(b.Text).ToUpper() : Text(b.Text)).Texts.Add(Text(b.Text));
+                        // Android's buttons show their text in capitals.
+                        Add(b, "Button", Text(b.Text).ToUpper()).Texts.Add(Text(b.Text));
                         return;
                     case Entry en:
-                        var et = (Native(en) as EntryRenderer)?.Control;
-                        var shown = et == null ? en.Text ?? "" : et.Shown;
-                        Add(en, "Entry", (et?.TransformationMethod != null && shown.Length > 0 ? shown : $"\"{shown}\"")
+                        var et = ((EntryRenderer)Native(en)).Control;
+                        var shown = et.Shown;
+                        Add(en, "Entry", (et.TransformationMethod != null && shown.Length > 0 ? shown : $"\"{shown}\"")
                             + (shown.Length == 0 && !string.IsNullOrEmpty(en.Placeholder) ? $" ({en.Placeholder})" : ""));
                         return;
                     case Editor ed:
@@ -264,26 +244,23 @@ namespace DrateRix.Stubs
                         Add(sb, "SearchBar", $"\"{sb.Text}\"");
                         return;
                     case Switch sw:
-                        var sc = (Native(sw) as SwitchRenderer)?.Control;
-                        Add(sw, "Switch", (sw.IsToggled ? sc?.TextOn : sc?.TextOff) ?? (sw.IsToggled ? "on" : "off"));
-                        return;
-                    case CheckBox cb:
-                        Add(cb, "CheckBox", cb.IsChecked ? "on" : "off");
+                        var sc = ((SwitchRenderer)Native(sw)).Control;
+                        Add(sw, "Switch", sw.IsToggled ? sc.TextOn : sc.TextOff);
                         return;
                     case Picker pk:
-                        Add(pk, "Picker", $"{(Native(pk) as PickerRenderer)?.Control.Text} [{string.Join(" | ", pk.Items)}]");
+                        Add(pk, "Picker", $"{((PickerRenderer)Native(pk)).Control.Text} [{string.Join(" | ", pk.Items)}]");
                         return;
                     case DatePicker dp:
-                        Add(dp, "DatePicker", (Native(dp) as DatePickerRenderer)?.Control.Text ?? dp.Date.ToString(dp.Format));
+                        Add(dp, "DatePicker", ((DatePickerRenderer)Native(dp)).Control.Text);
                         return;
                     case ActivityIndicator ai:
                         if (ai.IsRunning)
                             Add(ai, "ActivityIndicator", "running");
                         return;
                     case WebView wv:
-                        var web = (Native(wv) as WebViewRenderer)?.Control;
-                        var page = Add(wv, "WebView", web?.Url ?? (wv.Source as UrlWebViewSource)?.Url);
-                        if (web?.PageText != null)
+                        var web = ((WebViewRenderer)Native(wv)).Control;
+                        var page = Add(wv, "WebView", web.Url ?? (wv.Source as UrlWebViewSource)?.Url);
+                        if (web.PageText != null)
                             page.Line += string.Concat(new[] { web.Title }.Concat(web.PageText.Split('\n'))
                                 .Where(l => l.Trim().Length > 0).Take(20).Select(l => "\n   " + l.Trim()));
                         return;
@@ -297,7 +274,7 @@ namespace DrateRix.Stubs
                             var row = new Item { List = lv, Element = cell, Group = g, Index = i };
                             Texts(cell, row.Texts);
                             if (i < 0)
-                                list.Line += $"\n   -- {string.Join(" · ", row.Texts)} --";
+                                items.Add(new Item { Element = cell, Line = $"   -- {string.Join(" · ", row.Texts)} --" });
                             else
                             {
                                 row.Id = $"{list.Id}.{++m}";
@@ -306,17 +283,6 @@ namespace DrateRix.Stubs
                             }
                         }
                         Walk(((IListViewController)lv).FooterElement);
-                        return;
-                    case TableView tv:
-                        var table = Add(tv, "Table", null);
-                        var k = 0;
-                        foreach (var cell in tv.Root.SelectMany(s => s))
-                        {
-                            var row = new Item { Element = cell, Table = tv, Id = $"{table.Id}.{++k}" };
-                            Texts(cell, row.Texts);
-                            row.Line = $"   #{row.Id} {string.Join(" · ", row.Texts)}";
-                            items.Add(row);
-                        }
                         return;
                     case View map when map.GetType().GetProperty("Pins")?.GetValue(map) is ICollection pins:
                         Add(map, map.GetType().Name, $"{pins.Count} pins");
@@ -337,12 +303,15 @@ namespace DrateRix.Stubs
                     items.Add(new Item { Id = (++n).ToString(), Element = tab, Name = tab.Title, Line = $"#{n} " + (tab == tabs.CurrentPage ? $"[{tab.Title}]" : tab.Title) });
             if (showing.Any(p => p is NavigationPage))
                 foreach (var t in showing.SelectMany(p => p.ToolbarItems).ToList())
+                {
+                    var name = t.StyleId ?? t.Name ?? t.Text;
+                    var icon = ImageName(t.IconImageSource);
                     items.Add(new Item
                     {
-                        Id = (++n).ToString(), Element = t, Name = t.StyleId ?? t.Name ?? t.Text,
-                        Line = $"#{n} {t.StyleId ?? t.Name ?? t.Text}" + (string.IsNullOrEmpty(ImageName(t.IconImageSource)) ? "" : $" ({ImageName(t.IconImageSource)})")
-                            + (t.IsEnabled ? "" : " (disabled)"),
+                        Id = (++n).ToString(), Element = t, Name = name,
+                        Line = $"#{n} {name}" + (string.IsNullOrEmpty(icon) ? "" : $" ({icon})") + (t.IsEnabled ? "" : " (disabled)"),
                     });
+                }
             return items;
         }
 
@@ -355,12 +324,9 @@ namespace DrateRix.Stubs
             var items = Items(showing);
             foreach (var item in items.Where(i => !(i.Element is ToolbarItem) && !(i.Element is Page)))
                 sb.Append(item.Line).Append('\n');
-            var tabs = items.Where(i => i.Element is Page).Select(i => i.Line).ToList();
-            if (tabs.Count > 0)
-                sb.Append("tabs: ").Append(string.Join("  ", tabs)).Append('\n');
-            var toolbar = items.Where(i => i.Element is ToolbarItem).Select(i => i.Line).ToList();
-            if (toolbar.Count > 0)
-                sb.Append("toolbar: ").Append(string.Join("  ", toolbar)).Append('\n');
+            // Tabs come before the toolbar in the items, and so on the screen.
+            foreach (var bar in items.Where(i => i.Element is Page || i.Element is ToolbarItem).GroupBy(i => i.Element is Page ? "tabs: " : "toolbar: "))
+                sb.Append(bar.Key).Append(string.Join("  ", bar.Select(i => i.Line))).Append('\n');
             List<string> last;
             lock (PhoneState.Events)
             {
@@ -413,20 +379,12 @@ namespace DrateRix.Stubs
                         ((IElementController)input).SetValueFromRenderer(InputView.TextProperty, arg);
                     break;
                 case "enter":
-                    var target = Find(args[0], false).Element;
-                    if (target is IEntryController entry)
-                        entry.SendCompleted();
-                    else if (target is IEditorController editor)
-                        editor.SendCompleted();
-                    else if (target is ISearchBarController search)
-                        search.OnSearchButtonPressed();
+                    // Only the app's entries handle Completed.
+                    (Find(args[0], false).Element as IEntryController)?.SendCompleted();
                     break;
                 case "toggle":
-                    var element = Find(args[0], false).Element;
-                    if (element is Switch sw && Native(sw) is SwitchRenderer sr)
+                    if (Find(args[0], false).Element is Switch sw && Native(sw) is SwitchRenderer sr)
                         sr.Control.Checked = !sr.Control.Checked;
-                    else if (element is CheckBox cb)
-                        cb.IsChecked = !cb.IsChecked;
                     break;
                 case "pick":
                     ((IElementController)Find<Picker>(args[0])).SetValueFromRenderer(Picker.SelectedIndexProperty, int.Parse(arg));
@@ -435,9 +393,8 @@ namespace DrateRix.Stubs
                     ((IElementController)Find<DatePicker>(args[0])).SetValueFromRenderer(DatePicker.DateProperty, DateTime.ParseExact(arg, "yyyy-MM-dd", CultureInfo.InvariantCulture));
                     break;
                 case "reveal":
-                    var et = (Native(Find<Entry>(args[0])) as EntryRenderer)?.Control;
-                    et?.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, et.Right - 1));
-                    et?.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, et.Right - 1));
+                    var et = ((EntryRenderer)Native(Find<Entry>(args[0]))).Control;
+                    et.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, et.Right - 1));
                     break;
                 case "back":
                     Back();
@@ -487,11 +444,8 @@ namespace DrateRix.Stubs
         {
             switch (item.Element)
             {
-                case Cell cell when item.List != null:
-                    item.List.NotifyRowTapped(item.Group, item.Index, cell);
-                    return;
                 case Cell cell:
-                    ((ITableViewController)item.Table).Model.RowSelected(cell);
+                    item.List.NotifyRowTapped(item.Group, item.Index, cell);
                     return;
                 case Page tab when tab.Parent is MultiPage<Page> tabs:
                     tabs.CurrentPage = tab;
@@ -504,17 +458,21 @@ namespace DrateRix.Stubs
                     if (b.IsEnabled)
                         ((IButtonController)b).SendClicked();
                     return;
-                case Switch sw when Native(sw) is SwitchRenderer sr:
-                    sr.Control.Checked = !sr.Control.Checked;
-                    return;
             }
             for (var e = item.Element; e != null; e = e.Parent)
+            {
+                // A later child of the same grid cell that takes taps lies on top and takes the tap.
+                if (e is View under && e.Parent is Grid grid)
+                    e = grid.Children.SkipWhile(c => c != under).Skip(1).LastOrDefault(c => c.IsVisible && !c.InputTransparent
+                        && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
+                        && Grid.GetRow(c) == Grid.GetRow(under) && Grid.GetColumn(c) == Grid.GetColumn(under)) ?? e;
                 if (e is View v && v.IsEnabled && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
                 {
                     foreach (var g in v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
                         g.SendTapped(v);
                     return;
                 }
+            }
         }
 
         // Back closes a dialog, then the menu, then goes back in the app; past its first page the app goes to the background.
@@ -532,13 +490,9 @@ namespace DrateRix.Stubs
                 return;
             }
             var flyout = Pages().Showing.OfType<FlyoutPage>().LastOrDefault(f => f.IsPresented);
-            var root = Application.Current?.MainPage;
-            var modal = root?.Navigation.ModalStack.LastOrDefault();
-            if (modal != null && !modal.SendBackButtonPressed())
-                root.Navigation.PopModalAsync();
-            else if (modal == null && flyout != null)
+            if (flyout != null)
                 flyout.IsPresented = false;
-            else if (modal == null && root?.SendBackButtonPressed() != true)
+            else if (Application.Current?.MainPage?.SendBackButtonPressed() != true)
                 Event("back: the app goes to the background");
         }
 

@@ -33,11 +33,12 @@ namespace Android.Graphics
         public static Color Rgb(int r, int g, int b) => Argb(255, r, g, b);
     }
 
+    // A drawable's bounds: from the left edge (0) to Right.
     public sealed class Rect : Java.Lang.Object
     {
-        public int Left, Top, Right, Bottom;
+        internal int Right;
 
-        public int Width() => Right - Left;
+        public int Width() => Right;
     }
 }
 
@@ -46,30 +47,26 @@ namespace Android.Graphics.Drawables
     public class Drawable : Java.Lang.Object
     {
         public Rect Bounds { get; } = new Rect();
-        internal int IntrinsicWidth, IntrinsicHeight;
         internal string Name;
 
-        // Looks the id up in the app's Resource.Drawable and reads the packaged image's size, scaled
-        // from mdpi to the phone's density.
+        // Looks the id up in the app's Resource.Drawable; its intrinsic bounds are the packaged image's
+        // width, scaled from mdpi to the phone's density.
         internal static Drawable FromResource(Context context, int id)
         {
-            var app = context?.GetType().Assembly ?? DrateRix.Stubs.Phone.App;
+            var app = context.GetType().Assembly;
             var name = app.GetTypes().Where(t => t.FullName.EndsWith(".Resource+Drawable"))
                 .SelectMany(t => t.GetFields()).FirstOrDefault(f => f.IsLiteral && (int)f.GetRawConstantValue() == id)?.Name
                 ?? throw new InvalidOperationException($"Resource ID #0x{id:x} not found");
             using var stream = app.GetManifestResourceStream($"res/drawable/{name}.png")
                 ?? throw new InvalidOperationException($"res/drawable/{name}.png is not packaged");
             using var codec = SKCodec.Create(stream);
-            var density = (int)DrateRix.Stubs.Phone.Density;
-            return new Drawable { Name = name, IntrinsicWidth = codec.Info.Width * density, IntrinsicHeight = codec.Info.Height * density };
+            return new Drawable { Name = name, Bounds = { Right = codec.Info.Width * (int)DrateRix.Stubs.Phone.Density } };
         }
     }
 
     public sealed class ColorDrawable : Drawable
     {
-        public ColorDrawable(Color color) { Color = color; }
-
-        public Color Color { get; }
+        public ColorDrawable(Color color) { }
     }
 }
 
@@ -77,7 +74,6 @@ namespace Android.Views
 {
     public enum MotionEventActions
     {
-        Down = 0,
         Up = 1,
     }
 
@@ -96,11 +92,10 @@ namespace Android.Views
         public View(Context context) { Context = context; }
 
         public Context Context { get; }
-        public int Left { get; internal set; }
         public int Right { get; internal set; }
-        internal Color? BackgroundColor;
 
-        public void SetBackgroundColor(Color color) { BackgroundColor = color; }
+        // The screen shows no native colours.
+        public void SetBackgroundColor(Color color) { }
 
         public void SetOnTouchListener(IOnTouchListener l) { _touchListener = l; }
 
@@ -124,7 +119,7 @@ namespace Android.Widget
     public class TextView : View
     {
         Java.Lang.ICharSequence _text;
-        readonly Drawable[] _drawables = new Drawable[4];
+        Drawable[] _drawables = new Drawable[4];
 
         public TextView(Context context) : base(context) { }
 
@@ -150,31 +145,17 @@ namespace Android.Widget
 
         public float TextSize { get; set; }
         public ITransformationMethod TransformationMethod { get; set; }
-        internal string Hint;
-        internal Color? TextColor;
         internal event Action AfterTextChanged;
 
         // What the screen shows: the text through the transformation (masking) in force.
         internal string Shown => TransformationMethod?.Transform(Text) ?? Text;
 
-        public void SetTextColor(Color color) { TextColor = color; }
+        public void SetTextColor(Color color) { }
 
         public void SetCompoundDrawablesRelativeWithIntrinsicBounds(int start, int top, int end, int bottom)
-        {
-            var ids = new[] { start, top, end, bottom };
-            for (var i = 0; i < 4; i++)
-            {
-                var d = ids[i] == 0 ? null : Drawable.FromResource(Context, ids[i]);
-                if (d != null)
-                {
-                    d.Bounds.Right = d.IntrinsicWidth;
-                    d.Bounds.Bottom = d.IntrinsicHeight;
-                }
-                _drawables[i] = d;
-            }
-        }
+            => _drawables = new[] { start, top, end, bottom }.Select(id => id == 0 ? null : Drawable.FromResource(Context, id)).ToArray();
 
-        public Drawable[] GetCompoundDrawables() => (Drawable[])_drawables.Clone();
+        public Drawable[] GetCompoundDrawables() => _drawables;
     }
 
     public class EditText : TextView

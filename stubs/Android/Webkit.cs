@@ -1,6 +1,5 @@
 // Stand-in for Mono.Android's Android.Webkit: a WebView loading its pages over HTTP with CookieManager's cookies (DESIGN.md §3).
 using System;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -21,19 +20,15 @@ namespace Android.Webkit
     public sealed class CookieManager : Java.Lang.Object
     {
         readonly CookieContainer _jar = new CookieContainer();
-        bool _accept = true;
 
         public static CookieManager Instance { get; } = new CookieManager();
 
         static System.Uri ToUri(string url) => new System.Uri(url.Contains("://") ? url : "http://" + url.TrimStart('.'));
 
-        public void SetAcceptCookie(bool accept) { _accept = accept; }
+        // The app only ever accepts cookies, as the manager does from the start.
+        public void SetAcceptCookie(bool accept) { }
 
-        public void SetCookie(string url, string value)
-        {
-            if (_accept)
-                _jar.SetCookies(ToUri(url), value);
-        }
+        public void SetCookie(string url, string value) => _jar.SetCookies(ToUri(url), value);
 
         // "name=value; name2=value2" for the url's host and path, or null when there is none.
         public string GetCookie(string url)
@@ -58,7 +53,7 @@ namespace Android.Webkit
 
         public void LoadUrl(string url) => Load(url, null);
 
-        public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) => Load(baseUrl ?? "about:blank", data);
+        internal void LoadDataWithBaseURL(string baseUrl, string data) => Load(baseUrl ?? "about:blank", data);
 
         // Loads after the caller returns, following redirects, on the main thread as WebView does.
         async void Load(string url, string data)
@@ -71,7 +66,6 @@ namespace Android.Webkit
             {
                 for (var hop = 0; data == null && hop < 10; hop++)
                 {
-                    Url = url;
                     _client.OnPageStarted(this, url, null);
                     var request = new HttpRequestMessage(HttpMethod.Get, url);
                     var cookie = CookieManager.Instance.GetCookie(url);

@@ -14,4 +14,3 @@ while ((line = Console.ReadLine()) != null)
         break;
     Console.Write(screen);
 }
-return 0;

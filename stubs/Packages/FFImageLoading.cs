@@ -23,13 +23,12 @@ namespace FFImageLoading.Forms
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(CachedImage));
 
-        [TypeConverter(typeof(ImageSourceConverter))]
         public ImageSource Source
         {
             get { return (ImageSource)GetValue(SourceProperty); }
             set { SetValue(SourceProperty, value); }
         }
 
-        public List<ITransformation> Transformations { get; set; } = new List<ITransformation>();
+        public List<ITransformation> Transformations { get; set; }
     }
 }

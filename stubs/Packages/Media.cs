@@ -9,8 +9,6 @@ namespace Plugin.Media.Abstractions
 {
     public class StoreCameraMediaOptions
     {
-        public string Directory { get; set; }
-        public string Name { get; set; }
     }
 
     public class MediaFile : IDisposable
@@ -42,7 +40,7 @@ namespace Plugin.Media
             get { return true; }
         }
 
-        // Copies the picture into $HOME/<Directory>/<Name> (IMG_<time> when unnamed); no picture means cancelled.
+        // Copies the picture into $HOME as IMG_<time>[_n]; no picture means cancelled.
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
         {
             var source = PhoneState.NextPhoto;
@@ -50,13 +48,11 @@ namespace Plugin.Media
             if (source == null)
                 return Task.FromResult<MediaFile>(null);
 
-            var folder = Path.Combine(PhoneState.Home, options.Directory ?? "");
-            Directory.CreateDirectory(folder);
-            var name = options.Name ?? "IMG_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + Path.GetExtension(source);
-            var path = Path.Combine(folder, name);
-            for (int i = 1; options.Name == null && File.Exists(path); i++)
-                path = Path.Combine(folder, Path.GetFileNameWithoutExtension(name) + "_" + i + Path.GetExtension(name));
-            File.Copy(source, path, true);
+            var name = Path.Combine(PhoneState.Home, "IMG_" + DateTime.Now.ToString("yyyyMMdd_HHmmss"));
+            var path = name + Path.GetExtension(source);
+            for (int i = 1; File.Exists(path); i++)
+                path = name + "_" + i + Path.GetExtension(source);
+            File.Copy(source, path);
             return Task.FromResult(new MediaFile(path));
         }
     }

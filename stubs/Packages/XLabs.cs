@@ -64,8 +64,6 @@ namespace XLabs.Ioc
 
         public static T Resolve<T>() where T : class
         {
-            if (_resolver == null)
-                throw new InvalidOperationException("The resolver has not been set.");
             return _resolver.Resolve<T>();
         }
     }

@@ -1,14 +1,7 @@
 // Stand-in for the DrateRix services and the brokerage's eClient service: the routes and what they keep.
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Text.Json.Nodes;
-using System.Threading.Tasks;
 using System.Xml.Linq;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Http;
 
 namespace DrateRix.Server
 {
@@ -22,7 +15,7 @@ namespace DrateRix.Server
 		readonly JsonArray _configurations, _clients, _policies, _receipts, _claims, _requests, _offices, _phones, _products, _alerts, _news;
 		readonly Dictionary<string, JsonObject> _sessions = new();
 		readonly Dictionary<string, (string Password, DateTime Sent)> _registrations = new(StringComparer.OrdinalIgnoreCase);
-		readonly Dictionary<string, (string Name, byte[] Data)> _images = new();
+		readonly HashSet<string> _images = new();
 		readonly List<JsonObject> _devices = new();
 
 		public Backend(string folder)
@@ -49,15 +42,7 @@ namespace DrateRix.Server
 		static string E(string text) => WebUtility.HtmlEncode(text);
 		static string Root(HttpRequest request) => $"{request.Scheme}://{request.Host}/";
 
-		static JsonObject Copy(JsonNode node, params string[] drop)
-		{
-			var copy = node.DeepClone().AsObject();
-			foreach (var key in drop)
-				copy.Remove(key);
-			return copy;
-		}
-
-		static JsonArray List(IEnumerable<JsonNode> nodes, params string[] drop) => new(nodes.Select(x => (JsonNode)Copy(x, drop)).ToArray());
+		static JsonArray List(IEnumerable<JsonNode> nodes) => new(nodes.Select(x => x.DeepClone()).ToArray());
 
 		// "~/" in the data stands for this server's own address, taken from the request.
 		static IResult Json(JsonNode node, HttpRequest request) =>
@@ -115,16 +100,13 @@ namespace DrateRix.Server
 			["Surname2"] = S(client, "Surname2"), ["Email"] = S(client, "Email"), ["Language"] = S(client, "Language"), ["PictureGuid"] = S(client, "PictureGuid")
 		};
 
-		IEnumerable<JsonNode> Risks(JsonObject client) => Of(_policies, client).SelectMany(p => p["Risks"].AsArray().Select(r => { var risk = Copy(r); risk["PolicyId"] = S(p, "Id"); return (JsonNode)risk; }));
+		IEnumerable<JsonNode> Risks(JsonObject client) => Of(_policies, client).SelectMany(p => p["Risks"].AsArray().Select(r => { var risk = r.DeepClone(); risk["PolicyId"] = S(p, "Id"); return risk; }));
 
-		static JsonNode Find(IEnumerable<JsonNode> items, string id, params string[] drop)
-		{
-			var item = items.FirstOrDefault(x => S(x, "Id") == id);
-			return item == null ? null : Copy(item, drop);
-		}
+		static JsonNode Find(IEnumerable<JsonNode> items, string id) => items.FirstOrDefault(x => S(x, "Id") == id);
 
+		// Only products and sub-products link to a detail page.
 		static JsonNode FindProduct(IEnumerable<JsonNode> products, string id) =>
-			products.Select(p => S(p, "Id") == id ? p : FindProduct((p["Products"] as JsonArray ?? new JsonArray()).Concat(p["Actions"] as JsonArray ?? new JsonArray()), id)).FirstOrDefault(p => p != null);
+			products.Select(p => S(p, "Id") == id ? p : FindProduct(p["Products"] as JsonArray ?? new JsonArray(), id)).FirstOrDefault(p => p != null);
 
 		#endregion
 
@@ -143,7 +125,7 @@ namespace DrateRix.Server
 			app.MapGet("/api/Configurations/GetConfigurationByCode/{code}", (string code, HttpRequest r) =>
 			{
 				var configuration = Configuration(code);
-				return configuration == null ? Results.NotFound() : Json(Copy(configuration, "Login", "Name"), r);
+				return configuration == null ? Results.NotFound() : Json(configuration, r);
 			});
 			app.MapGet("/api/Offices/GetOffices/{code}", (string code, HttpRequest r) => Json(List(OfBrokerage(_offices, code)), r));
 			app.MapGet("/api/Phones/GetPhones/{code}", (string code, HttpRequest r) => Json(List(OfBrokerage(_phones, code)), r));
@@ -189,7 +171,6 @@ namespace DrateRix.Server
 		{
 			const string account = "/{code}/eClient/Account.mvc/";
 
-			app.MapGet(account + "LogOn", (string code) => SignInPage(code, null));
 			app.MapPost(account + "LogOn", async (string code, HttpContext c) =>
 			{
 				var form = await c.Request.ReadFormAsync();
@@ -246,7 +227,7 @@ namespace DrateRix.Server
 				var limits = Configuration(ec_Company_Code)?["Login"];
 				if (limits == null)
 					return Json(new JsonObject { ["Success"] = false }, r);
-				var answer = Copy(limits, "Resource");
+				var answer = limits.DeepClone();
 				answer["Success"] = true;
 				answer["Resource"] = S(limits["Resource"], (ec_Culture ?? "").Split('-')[0].ToLowerInvariant()) ?? S(limits["Resource"], "en");
 				answer["BrokerEntry"] = S(Configuration(ec_Company_Code), "CompanyCode");
@@ -260,8 +241,7 @@ namespace DrateRix.Server
 
 		void MapPages(WebApplication app)
 		{
-			const string changePassword = "/{code}/eClient/ChangePassword.mvc/ChangePassword";
-			app.MapGet(changePassword, (string code, HttpContext c) =>
+			app.MapGet("/{code}/eClient/ChangePassword.mvc/ChangePassword", (string code, HttpContext c) =>
 			{
 				JsonObject client;
 				lock (_lock)
@@ -270,38 +250,9 @@ namespace DrateRix.Server
 					(client == null ? "" : $"<p id=\"user\">{E(S(client, "Name"))} {E(S(client, "Surname1"))} ({E(S(client, "Username"))})</p>") +
 					$"<form method=\"post\"><input name=\"OldPassword\" type=\"password\"><input name=\"NewPassword\" type=\"password\"><input name=\"ConfirmPassword\" type=\"password\"><button>Change</button></form>");
 			});
-			app.MapPost(changePassword, async (string code, HttpContext c) =>
-			{
-				var form = await c.Request.ReadFormAsync();
-				lock (_lock)
-				{
-					var client = SessionClient(c, code);
-					if (client == null)
-						return SignInPage(code, null);
-					var limits = Configuration(code)["Login"];
-					var password = form["NewPassword"].ToString();
-					if (S(client, "Password") != form["OldPassword"] || password != form["ConfirmPassword"]
-						|| password.Length < limits["MinPasswordLength"].GetValue<int>() || password.Length > limits["MaxPasswordLength"].GetValue<int>())
-						return Html("Change password", "<p class=\"error\">The password was not changed.</p>");
-					client["Password"] = password;
-					client.Remove("MustChangePassword");
-					return Html("Change password", "<p>Your password has been changed.</p>");
-				}
-			});
 
-			const string rememberPassword = "/{code}/eClient/RememberPassword.mvc/RememberPassword";
-			app.MapGet(rememberPassword, (string code) => Html("Remember password",
+			app.MapGet("/{code}/eClient/RememberPassword.mvc/RememberPassword", (string code) => Html("Remember password",
 				$"<p>{E(S(Configuration(code), "Name"))}</p><form method=\"post\"><input name=\"Vat\"><button>Send</button></form>"));
-			app.MapPost(rememberPassword, async (string code, HttpContext c) =>
-			{
-				var form = await c.Request.ReadFormAsync();
-				JsonObject client;
-				lock (_lock)
-					client = Clients(code).FirstOrDefault(x => Is(S(x, "Nif"), form["Vat"]) && S(x, "Username") != null);
-				return Html("Remember password", client == null || string.IsNullOrEmpty(S(client, "Email"))
-					? "<p class=\"error\">No user has that VAT number.</p>"
-					: $"<p>We have sent an e-mail to {E(S(client, "Email"))}.</p>");
-			});
 
 			app.MapGet("/{code}/eClient/Products.mvc/Detail/{id}", (string code, string id) =>
 			{
@@ -314,10 +265,8 @@ namespace DrateRix.Server
 				var items = OfBrokerage(_news, code).Select((n, i) => new XElement("item",
 					new XElement("title", S(n, "Title")),
 					new XElement("link", $"{Root(r)}{code}/news/{i + 1}"),
-					new XElement("description", S(n, "Description")),
-					new XElement("pubDate", DateTime.Parse(S(n, "Date")).ToUniversalTime().ToString("r"))));
-				var rss = new XElement("rss", new XAttribute("version", "2.0"),
-					new XElement("channel", new XElement("title", S(Configuration(code), "Name")), new XElement("link", $"{Root(r)}{code}/news.rss"), new XElement("description", S(Configuration(code), "Name")), items));
+					new XElement("description", S(n, "Description"))));
+				var rss = new XElement("rss", new XAttribute("version", "2.0"), new XElement("channel", new XElement("title", S(Configuration(code), "Name")), items));
 				return Results.Content(rss.ToString(), "application/rss+xml; charset=utf-8");
 			});
 			app.MapGet("/{code}/news/{number:int}", (string code, int number) =>
@@ -352,18 +301,11 @@ namespace DrateRix.Server
 				var policies = Of(_policies, client).Where(p =>
 					(string.IsNullOrEmpty(search) || new[] { "PolicyNumber", "InsuredRisk", "Company", "Product", "RamoName", "PolicyHolderName" }.Any(k => S(p, k)?.Contains(search, StringComparison.OrdinalIgnoreCase) == true))
 					&& (string.IsNullOrEmpty(holder) || Is(S(p, "PolicyHolderName"), holder)));
-				return List(limit == true ? policies.Take(RecordLimit) : policies, "Risks");
+				return List(limit == true ? policies.Take(RecordLimit) : policies);
 			}));
-			app.MapGet(api + "Policies/{id}", (string code, string id, HttpContext c) => Data(c, code, client => Find(Of(_policies, client), id, "Risks")));
-			app.MapGet(api + "Policies/{id}/Risks", (string code, string id, HttpContext c) => Data(c, code, client => List(Risks(client).Where(r => S(r, "PolicyId") == id), "Coverages")));
-			app.MapGet(api + "Risks/{id}/Coverages", (string code, string id, HttpContext c) => Data(c, code, client =>
-			{
-				var risk = Risks(client).FirstOrDefault(r => S(r, "Id") == id);
-				var coverages = risk == null ? null : List(risk["Coverages"].AsArray());
-				foreach (var coverage in coverages ?? new JsonArray())
-					coverage["PolicyRiskId"] = id;
-				return coverages;
-			}));
+			app.MapGet(api + "Policies/{id}", (string code, string id, HttpContext c) => Data(c, code, client => Find(Of(_policies, client), id)));
+			app.MapGet(api + "Policies/{id}/Risks", (string code, string id, HttpContext c) => Data(c, code, client => List(Risks(client).Where(r => S(r, "PolicyId") == id))));
+			app.MapGet(api + "Risks/{id}/Coverages", (string code, string id, HttpContext c) => Data(c, code, client => Find(Risks(client), id)?["Coverages"]));
 
 			app.MapGet(api + "Receipts", (string code, HttpContext c) => Data(c, code, client => List(Of(_receipts, client).Where(x => S(x, "Status") == "1"))));
 			app.MapGet(api + "Receipts/{id}", (string code, string id, HttpContext c) => Data(c, code, client => Find(Of(_receipts, client), id)));
@@ -381,21 +323,18 @@ namespace DrateRix.Server
 				request["Status"] = 1;
 				request["Date"] ??= DateTime.Now;
 				_requests.Add(request);
-				return Copy(request);
+				return request;
 			}));
 
 			app.MapPost(api + "Images", async (string code, HttpContext c) =>
 			{
 				var file = c.Request.HasFormContentType ? (await c.Request.ReadFormAsync()).Files["file"] : null;
-				var data = new MemoryStream();
-				if (file != null)
-					await file.CopyToAsync(data);
 				return Data(c, code, _ =>
 				{
 					if (file == null)
 						return null;
 					var guid = Guid.NewGuid().ToString();
-					_images[guid] = (Path.GetFileName(file.FileName), data.ToArray());
+					_images.Add(guid);
 					return JsonValue.Create(guid);
 				});
 			});
@@ -405,7 +344,7 @@ namespace DrateRix.Server
 			{
 				var guids = new[] { "DamagesGuids", "EnvironmentGuids", "ReportGuids", "OtherGuids" }.SelectMany(k => newClaim[k] as JsonArray ?? new JsonArray()).Select(x => x?.ToString());
 				var policy = Of(_policies, client).FirstOrDefault(p => S(p, "Id") == S(newClaim, "PolicyId"));
-				if (policy == null || !guids.All(g => g != null && _images.ContainsKey(g)))
+				if (policy == null || !guids.All(g => g != null && _images.Contains(g)))
 					return null;
 				var claim = new JsonObject
 				{
@@ -414,11 +353,10 @@ namespace DrateRix.Server
 					["Date"] = S(newClaim, "Date"), ["Description"] = S(newClaim, "Description"),
 					["Location"] = string.Join(", ", new[] { S(newClaim, "Address"), S(newClaim, "ZipCode"), S(newClaim, "City") }.Where(x => !string.IsNullOrEmpty(x))),
 					["PolicyHolderName"] = S(policy, "PolicyHolderName"), ["PolicyHolderVAT"] = S(policy, "PolicyHolderVAT"),
-					["PolicyHolderAddress"] = S(policy, "PolicyHolderAddress"), ["PolicyHolderCity"] = S(policy, "PolicyHolderCity"),
-					["ImageGuids"] = new JsonArray(guids.Select(g => (JsonNode)g).ToArray())
+					["PolicyHolderAddress"] = S(policy, "PolicyHolderAddress"), ["PolicyHolderCity"] = S(policy, "PolicyHolderCity")
 				};
 				_claims.Add(claim);
-				return Copy(claim);
+				return claim;
 			}));
 		}
 

@@ -1,12 +1,4 @@
 // Stand-in for the DrateRix services and the brokerage's eClient service (DESIGN.md §4).
-using System;
-using System.IO;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.Logging;
-
 var urls = new ConfigurationBuilder().AddCommandLine(args).Build()["urls"] ?? "http://localhost:5080";
 DrateRix.Server.ServerApp.Start(urls).WaitForShutdown();
 

@@ -19,7 +19,7 @@ namespace DrateRix.Data
 	/// </summary>
 	public class BrokerageServices
 	{
-		static HttpClient _client;
+		static readonly HttpClient _client = new HttpClient(new HttpClientHandler { UseCookies = false, AllowAutoRedirect = false });
 		static CookieContainer _cookies = new CookieContainer();
 
 		private readonly Uri _baseUri;
@@ -28,10 +28,6 @@ namespace DrateRix.Data
 
 		public BrokerageServices(string servicesUrl)
 		{
-			if (_client == null)
-			{
-				_client = new HttpClient(new HttpClientHandler { UseCookies = false, AllowAutoRedirect = false });
-			}
 			_baseUri = new Uri(servicesUrl);
 		}
 

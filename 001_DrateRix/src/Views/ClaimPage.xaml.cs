@@ -29,7 +29,7 @@ namespace DrateRix.Views
 	            foreach(var toolbar in ToolbarItems)
 	            {
 	                i++;
-	                if (toolbar.Name.ToLowerInvariant() == "ClaimRequest".ToLowerInvariant())
+	                if (toolbar.Name.ToLowerInvariant() == DrateRix.Resources.AppResources.ChangeRequest.ToLowerInvariant())
 	                {
 	                    genericRequestToolbarItemDeleted = true;
 	                    break;;

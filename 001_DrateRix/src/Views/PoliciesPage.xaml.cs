@@ -104,9 +104,8 @@ namespace DrateRix.Views
 			if (searchCompanyPicker.SelectedIndex > 0)
                 tomadorSelected = searchCompanyPicker.Items[searchCompanyPicker.SelectedIndex].ToString().Replace("...","");
 
-			// Each filter replaces the view model; the new one always has claim mode off, so claim
-			// mode lasts only until the first search.
-			BindingContext = new PoliciesViewModel(false, buscaSearchBar.Text, tomadorSelected);
+			// Each filter replaces the view model, handing on its claim mode.
+			BindingContext = new PoliciesViewModel(ViewModel.NewClaimMode, buscaSearchBar.Text, tomadorSelected);
 			ViewModel.LoadPoliciesCommand.Execute(null);
 		}
 

@@ -20,9 +20,7 @@ namespace DrateRix.Views
             Content = new CookiesWebView
             {
                 Source = url,
-                Cookies = cookies,
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-                VerticalOptions = LayoutOptions.FillAndExpand
+                Cookies = cookies
             };
         }
 
