@@ -30,10 +30,10 @@ public sealed class AppSession
 		return Screen;
 	}
 
-	/// <summary>Signs in from the first screen (register mode) with the brokerage DEMO.</summary>
-	public string SignIn(string username, string password, bool savePassword = false)
+	/// <summary>Signs in from the first screen (register mode).</summary>
+	public string SignIn(string username, string password, bool savePassword = false, string brokerage = "DEMO")
 	{
-		Do("tap GoToLoginLabel", "type BrokerageEntry DEMO", "type UsernameEntry " + username, "type PasswordEntry " + password);
+		Do("tap GoToLoginLabel", "type BrokerageEntry " + brokerage, "type UsernameEntry " + username, "type PasswordEntry " + password);
 		if (savePassword)
 			Do("toggle SavePasswordSwitch");
 		return Do("tap LoginButton");

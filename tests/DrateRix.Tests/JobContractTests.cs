@@ -18,7 +18,7 @@ public class JobContractTests : IClassFixture<AppSession>
 	void Start(string user, string password, string brokerage = "DEMO")
 	{
 		app.Restart(newHome: true);
-		app.Do("tap GoToLoginLabel", "type BrokerageEntry " + brokerage, "type UsernameEntry " + user, "type PasswordEntry " + password, "toggle SavePasswordSwitch", "tap LoginButton");
+		app.SignIn(user, password, savePassword: true, brokerage);
 		Assert.Equal("HomePage", app.Page);
 	}
 

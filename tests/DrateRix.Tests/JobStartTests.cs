@@ -165,7 +165,7 @@ public class JobStartTests : IClassFixture<AppSession>
 		Assert.Contains(AppResources.PendingClaimWarningTitle + " " + AppResources.PendingClaimWarningClickHere, app.Screen);
 
 		app.Restart(newHome: true);
-		app.Do("tap GoToLoginLabel", "type BrokerageEntry NORTE", "type UsernameEntry rui", "type PasswordEntry Norte2024", "tap LoginButton");
+		app.SignIn("rui", "Norte2024", brokerage: "NORTE");
 		Assert.Equal("Rui Sousa", app.Text("UsernameLabel"));
 		Assert.Null(app.Text("Menu4Image"));
 		Assert.DoesNotContain("PeticionGenerica", app.Screen);

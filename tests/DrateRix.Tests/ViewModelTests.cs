@@ -5,41 +5,39 @@ using DrateRix.Data;
 using DrateRix.Models;
 using DrateRix.Stubs;
 using DrateRix.ViewModels;
-using Phone = DrateRix.Stubs.Phone;
 
 namespace DrateRix.Tests;
 
 // Rules of the alerts, feed and claims view models (issue 4), on the phone against the server stand-in.
 [Collection(ServerCollection.Name)]
-public class ViewModelTests
+public class ViewModelTests : IClassFixture<AppSession>
 {
-	static void SignIn(string username, string password)
+	readonly AppSession app;
+
+	public ViewModelTests(AppSession app) => this.app = app;
+
+	void SignIn(string username, string password)
 	{
-		ServerFixture.NewHome();
-		Phone.Start();
-		Phone.Run("tap GoToLoginLabel");
-		Phone.Run("type BrokerageEntry DEMO");
-		Phone.Run("type UsernameEntry " + username);
-		Phone.Run("type PasswordEntry " + password);
-		Phone.Run("tap LoginButton");
+		app.Restart(newHome: true);
+		app.SignIn(username, password);
 	}
 
 	[Fact]
 	public async Task TappedAlertIsStoredReadAndFollowsItsActionType()
 	{
 		SignIn("marta", "Marta2024");
-		Phone.Run("tap AlertsIcon");
+		app.Do("tap AlertsIcon");
 
-		Assert.Contains("opens http://www.example.com/consejos-invierno", Phone.Run("tap Consejos para conducir en invierno."));
-		Assert.Contains("opens tel:930000101", Phone.Run("tap Llámenos para revisar sus seguros."));
-		var screen = Phone.Run("tap Su póliza de automóvil vence el 01/03/2025.");
+		Assert.Contains("opens http://www.example.com/consejos-invierno", app.Do("tap Consejos para conducir en invierno."));
+		Assert.Contains("opens tel:930000101", app.Do("tap Llámenos para revisar sus seguros."));
+		var screen = app.Do("tap Su póliza de automóvil vence el 01/03/2025.");
 
 		Assert.Contains("[ReceiptsPage]", screen);
 		var alerts = await new DrateRixDatabase().GetAlertsAsync();
 		Assert.All(new[] { 702, 704, 705 }, id => Assert.True(alerts.Single(a => a.Id == id).Read));
 		var unread = alerts.Count(a => !a.Read);
 		Assert.Contains($"badge: {unread}", screen);
-		Assert.Contains($"ic_home_flag_{unread}.png", Phone.Run("back"));
+		Assert.Contains($"ic_home_flag_{unread}.png", app.Do("back"));
 	}
 
 	[Fact]
