@@ -7,14 +7,14 @@ namespace DrateRix.Droid {
 		
 		public partial class Drawable {
 			
-			// aapt resource value: 0x7f080000
-			public const int hide = 2131230720;
+			// aapt resource value: 0x7f080013
+			public const int hide = 2131230739;
 			
-			// aapt resource value: 0x7f080001
-			public const int notification_logo = 2131230721;
+			// aapt resource value: 0x7f080046
+			public const int notification_logo = 2131230790;
 			
-			// aapt resource value: 0x7f080002
-			public const int show = 2131230722;
+			// aapt resource value: 0x7f080047
+			public const int show = 2131230791;
 			
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

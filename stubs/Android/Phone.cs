@@ -93,6 +93,9 @@ namespace DrateRix.Stubs
                     case "wait":
                         Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)));
                         break;
+                    case "restart":
+                        // The app again from its launcher activity; the phone keeps its state (network, GPS, badge, home).
+                        return Start();
                     case "quit":
                         return null;
                     default:

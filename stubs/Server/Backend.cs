@@ -108,6 +108,12 @@ namespace DrateRix.Server
 		static JsonNode FindProduct(IEnumerable<JsonNode> products, string id) =>
 			products.Select(p => S(p, "Id") == id ? p : FindProduct(p["Products"] as JsonArray ?? new JsonArray(), id)).FirstOrDefault(p => p != null);
 
+		// Every action with its product: the products' own actions, and the products that carry a link type themselves.
+		static IEnumerable<(JsonNode Action, JsonNode Product)> Actions(IEnumerable<JsonNode> products) =>
+			products.SelectMany(p => (p["Actions"] as JsonArray ?? new JsonArray()).Select(a => (a, p))
+				.Concat(p["LinkType"] == null ? [] : [(p, p)])
+				.Concat(Actions(p["Products"] as JsonArray ?? new JsonArray())));
+
 		#endregion
 
 		public void Map(WebApplication app)
@@ -258,6 +264,14 @@ namespace DrateRix.Server
 			{
 				var product = FindProduct(OfBrokerage(_products, code), id);
 				return product == null ? Results.NotFound() : Html(S(product, "Title"), $"<p>{E(S(product, "Description"))}</p>");
+			});
+
+			// The eClient's action page, on the fixed host the app's product actions name (reached through http_proxy).
+			app.MapGet("/eClient", (string id) =>
+			{
+				var (action, product) = Actions(_products).FirstOrDefault(x => S(x.Action, "Id") == id);
+				return action == null ? Results.NotFound() : Html(S(action, "Title"),
+					$"<p>{E(S(product, "Title"))}</p><p>Link type {E(S(action, "LinkType"))}: {E(S(action, "LinkValue"))}</p>");
 			});
 
 			app.MapGet("/{code}/news.rss", (string code, HttpRequest r) =>

@@ -81,6 +81,7 @@ public class JobSectionTests : IClassFixture<AppSession>
 		app.Do("answer Llamar a un agente");
 		Assert.StartsWith("== Terceros ampliado [WebsiteView] ==", app.Screen);
 		Assert.Contains("?actionType=3&actionLink=930000101&id=122&", app.Screen);
+		Assert.Contains("\n   Llamar a un agente\n", app.Screen);
 
 		app.Do("back", "back", "tap Vida");
 		Assert.StartsWith("== Vida [WebsiteView] ==", app.Screen);

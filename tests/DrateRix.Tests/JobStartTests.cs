@@ -38,8 +38,7 @@ public class JobStartTests : IClassFixture<AppSession>
 		app.Restart();
 		try
 		{
-			app.Do("network off");
-			app.Restart();
+			app.Do("network off", "restart");
 			Assert.Equal("HomePage", app.Page);
 			Assert.Contains("toast: " + AppResources.NoConnectionTitle + " " + AppResources.NoConnectionText, app.Screen);
 		}

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using DrateRix.Droid;
 using DrateRix.Droid.Helpers;
 using DrateRix.Server;
@@ -27,6 +29,8 @@ public sealed class ServerFixture : IDisposable
 		_server = ServerApp.Start("http://127.0.0.1:0");
 		Url = _server.Urls.First().TrimEnd('/') + "/";
 		Environment.SetEnvironmentVariable("DRATERIX_SERVICES_URL", Url);
+		// The fixed eClient host of the product actions reaches this server, as http_proxy does on the device.
+		HttpClient.DefaultProxy = new WebProxy(Url, true);
 
 		// The platform and the services the phone has at start (SQLite by its Dependency attribute,
 		// the rest as MainActivity registers them), for tests that use the app's code without the phone.
