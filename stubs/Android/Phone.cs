@@ -27,7 +27,7 @@ namespace DrateRix.Stubs
         static readonly List<Dialog> Dialogs = new List<Dialog>();
         static readonly object Subscriber = new object();
         static Thread _main;
-        static int _pending, _httpInFlight;
+        static int _pending, _httpInFlight, _asyncVoid;
         static long _lastActivity;
 
         // The app's assembly: the one holding the launcher activity.
@@ -49,6 +49,8 @@ namespace DrateRix.Stubs
                 Boot();
             lock (Dialogs)
                 Dialogs.Clear();
+            // Handlers of the app before, left awaiting a dialog, no longer count.
+            Interlocked.Exchange(ref _asyncVoid, 0);
             lock (PhoneState.Events)
                 PhoneState.Events.Clear();
             var launcher = LoadReferences(null).SelectMany(a => a.GetTypes())
@@ -214,7 +216,8 @@ namespace DrateRix.Stubs
 
         static void Invoke(Action action, bool quiet = false) => Invoke(() => { action(); return 0; }, quiet);
 
-        // Idle: nothing on the main thread and no request in flight for half a second (at most a minute).
+        // Idle: nothing on the main thread, no request in flight and no async void method of the main thread
+        // running (unless a dialog awaits the user) for half a second (at most a minute).
         static void WaitIdle()
         {
             var deadline = Stopwatch.GetTimestamp() + Stopwatch.Frequency * 60;
@@ -223,7 +226,10 @@ namespace DrateRix.Stubs
                 var sync = Task.Run(() => Invoke(Sync, true));
                 sync.Wait(TimeSpan.FromSeconds(1));
                 var quietFor = Stopwatch.GetTimestamp() - Interlocked.Read(ref _lastActivity);
-                if (sync.IsCompleted && _pending == 0 && _httpInFlight == 0 && quietFor >= Stopwatch.Frequency / 2)
+                bool awaitsUser;
+                lock (Dialogs)
+                    awaitsUser = Dialogs.Count > 0;
+                if (sync.IsCompleted && _pending == 0 && _httpInFlight == 0 && (_asyncVoid <= 0 || awaitsUser) && quietFor >= Stopwatch.Frequency / 2)
                     return;
                 Thread.Sleep(50);
             }
@@ -232,6 +238,9 @@ namespace DrateRix.Stubs
         sealed class MainContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state) => Phone.Post(() => d(state));
+            // An async void method (an event handler) started on the main thread, and its end.
+            public override void OperationStarted() => Interlocked.Increment(ref _asyncVoid);
+            public override void OperationCompleted() => Interlocked.Decrement(ref _asyncVoid);
         }
 
         sealed class Observer<T> : IObserver<T>
