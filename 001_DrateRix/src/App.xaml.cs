@@ -244,9 +244,13 @@ namespace DrateRix
                 {
                     var brokerageService = new BrokerageServices(this.Configuration.ServicesUrl);
                     // "302" means success and "ChangePassword" makes the login screen demand a new
-                    // password; any other reply rejects. A failure here is not caught and surfaces
-                    // from the constructor.
-                    string login = Task.Run(() => brokerageService.Login(this.Profile.Company, this.Profile.Username, this.Profile.Password, this.Profile.Language)).Result;
+                    // password; any other reply rejects, and so does a failure (no reply).
+                    string login = null;
+                    try
+                    {
+                        login = Task.Run(() => brokerageService.Login(this.Profile.Company, this.Profile.Username, this.Profile.Password, this.Profile.Language)).Result;
+                    }
+                    catch {}
                     if (login == "ChangePassword")
                     {
                         mustChangePassword = true;

@@ -147,7 +147,7 @@ namespace DrateRix.Droid
             {
                 Intent intentAction = null;
                 // For web-page and phone-call alerts with empty action data, no branch matches and
-                // intentAction stays null.
+                // intentAction stays null, so the notification opens nothing.
                 if (alert.ActionType == ActionType.AppLink)
                 {
                     intentAction = new Intent(this, typeof(MainActivity));
@@ -166,12 +166,16 @@ namespace DrateRix.Droid
                     intentAction.SetData(Android.Net.Uri.Parse(alert.SafeActionData));
                 }
 
-                var resultPendingIntent = Android.App.TaskStackBuilder.Create(this)
-                     .AddParentStack(Java.Lang.Class.FromType(typeof(MainActivity)))
-                     .AddNextIntent(intentAction)
-                     .GetPendingIntent(0, PendingIntentFlags.OneShot);
-                
-                notificationBuilder.SetContentIntent(resultPendingIntent);
+                if (intentAction != null)
+                {
+                    // The alert id is the request code, so each notification keeps its own action data.
+                    var resultPendingIntent = Android.App.TaskStackBuilder.Create(this)
+                         .AddParentStack(Java.Lang.Class.FromType(typeof(MainActivity)))
+                         .AddNextIntent(intentAction)
+                         .GetPendingIntent(alert.Id, PendingIntentFlags.OneShot);
+
+                    notificationBuilder.SetContentIntent(resultPendingIntent);
+                }
             }
             // The alert id is the notification id, so a later alert with the same id replaces the
             // earlier one.

@@ -62,13 +62,31 @@ namespace Android.App
 
     public sealed class PendingIntent : Java.Lang.Object
     {
-        internal readonly Intent[] Intents;
+        // As on Android, the system keeps one PendingIntent for a request code and a last intent (its
+        // extras aside): asking again gives the one already made, until that one-shot one is sent.
+        static readonly Dictionary<(int, Type, string), PendingIntent> Made = new Dictionary<(int, Type, string), PendingIntent>();
 
-        internal PendingIntent(Intent[] intents) { Intents = intents; }
+        internal readonly Intent[] Intents;
+        readonly (int, Type, string) _key;
+
+        PendingIntent(Intent[] intents, (int, Type, string) key) { Intents = intents; _key = key; }
+
+        internal static PendingIntent Get(int requestCode, Intent[] intents)
+        {
+            var key = (requestCode, intents[^1].Component, intents[^1].Data?.ToString());
+            lock (Made)
+            {
+                if (!Made.TryGetValue(key, out var pending))
+                    Made[key] = pending = new PendingIntent(intents, key);
+                return pending;
+            }
+        }
 
         // Starts the task the intents make; the last one is what the user sees.
         public void Send()
         {
+            lock (Made)
+                Made.Remove(_key);
             foreach (var intent in Intents)
                 Phone.StartActivity(intent);
         }
@@ -85,12 +103,14 @@ namespace Android.App
 
         public TaskStackBuilder AddNextIntent(Intent nextIntent)
         {
-            if (nextIntent != null)
-                _intents.Add(nextIntent);
+            _intents.Add(nextIntent);
             return this;
         }
 
-        public PendingIntent GetPendingIntent(int requestCode, PendingIntentFlags flags) => new PendingIntent(_intents.ToArray());
+        // As on Android, a stack with no intent, or a null one, fails here.
+        public PendingIntent GetPendingIntent(int requestCode, PendingIntentFlags flags) => _intents.Count == 0 || _intents.Contains(null)
+            ? throw new NullReferenceException("TaskStackBuilder has no intent to start")
+            : PendingIntent.Get(requestCode, _intents.ToArray());
     }
 
     public sealed class Notification : Java.Lang.Object

@@ -132,6 +132,20 @@ public class DataTests : IDisposable
 	}
 
 	[Fact]
+	public async Task ProductsReadOnlineServeOffline()
+	{
+		var app = await UseApp("nuria", "Nuria2024");
+		await NewStore();
+		var online = (await new Services().GetProductsAsync()).ToList();
+		app.IsOffline = true;
+
+		var offline = (await new Services().GetProductsAsync()).ToList();
+
+		Assert.Equal(online.Select(x => x.Title), offline.Select(x => x.Title));
+		Assert.Equal(online[0].Products.Select(x => x.Title), offline[0].Products.Select(x => x.Title));
+	}
+
+	[Fact]
 	public async Task NewClaimsGetIdsFromTheStoreAndAResetEmptiesIt()
 	{
 		var database = await NewStore();

@@ -1,8 +1,12 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
 using Android.App;
 using Android.Views;
+using Android.Webkit;
 using Android.Widget;
 using DrateRix.Droid;
 using DrateRix.Droid.Helpers;
@@ -72,6 +76,7 @@ public class DroidTests
         using var scaled = SKBitmap.Decode(Path.Combine(dir, "out", "large.jpg"));
         Assert.InRange(scaled.Width, 1, 800);
         Assert.InRange(scaled.Height, 1, 600);
+        Assert.Equal(800, scaled.Width);
         Assert.Equal(2.0, (double)scaled.Width / scaled.Height, 2);
         Assert.Equal(File.ReadAllBytes(small), File.ReadAllBytes(Path.Combine(dir, "out", "small.jpg")));
     }
@@ -98,6 +103,27 @@ public class DroidTests
         Assert.Equal(typeof(MainActivity), intent.Component);
         Assert.Equal("10", intent.GetStringExtra("actionData"));
         Assert.Equal(3, DrateRix.Stubs.PhoneState.Badge);
+
+        // Another one opens with its own action data; a web link without an address opens nothing.
+        new FirebaseService().OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["id"] = "43", ["actionType"] = "1", ["actionData"] = "7" }));
+        new FirebaseService().OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["id"] = "44", ["actionType"] = "2" }));
+        Assert.Equal("7", Assert.Single(shade[43].ContentIntent.Intents).GetStringExtra("actionData"));
+        Assert.Null(shade[44].ContentIntent);
+    }
+
+    // Job 22: the cookie web view reports every cookie the manager holds for a loaded page.
+    [Fact]
+    public void CookiesWebViewReportsEachCookieOfThePage()
+    {
+        var element = new CookiesWebView { Cookies = new CookieCollection { new Cookie("ECLIENTSESSION", "s1", "/", "eclient.example"), new Cookie("ec_Culture", "es-ES", "/", "eclient.example") } };
+        CookieNavigatedEventArgs navigated = null;
+        element.Navigated += (sender, args) => navigated = args;
+        var client = (WebViewClient)System.Activator.CreateInstance(typeof(MainActivity).Assembly.GetType("DrateRix.Droid.Renderers.CookiesWebViewClient"),
+            BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { element }, null);
+
+        client.OnPageFinished(null, "http://eclient.example/DEMO/eClient/Home.mvc/Index");
+
+        Assert.Equal(new[] { "ECLIENTSESSION=s1", "ec_Culture=es-ES" }, navigated.Cookies.Cast<Cookie>().Select(c => c.Name + "=" + c.Value));
     }
 
     // Job 23: the device locale maps to one of the four cultures by its language alone; any other

@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using DrateRix.Data;
+using DrateRix.Resources;
 using DrateRix.Stubs;
 using SkiaSharp;
 
@@ -61,6 +62,16 @@ public class JobSectionTests : IClassFixture<AppSession>
 		app.Do("tap #" + gironaMap);
 		Assert.StartsWith("== Oficina Girona [MapView] ==", app.Screen);
 		Assert.Contains("#1 Map: 1 pins", app.Screen);
+
+		// NORTE's offices come from the eClient service: an expired session asks to sign in again,
+		// and the next visit signs in and shows them.
+		app.Restart(newHome: true);
+		app.SignIn("rui", "Norte2024", savePassword: true, brokerage: "NORTE");
+		new BrokerageServices(url + "NORTE/").ResetCookies();
+		app.Do("tap Menu6Image");
+		Assert.Contains("Label: " + AppResources.ServerSessionTimeout, app.Screen);
+		app.Do("back", "tap Menu6Image");
+		Assert.Contains("Label: Escritório Andorra la Vella", app.Screen);
 	}
 
 	// Job 16: a product opens its sub-products; a link opens in a web view, one action at once,
@@ -80,7 +91,7 @@ public class JobSectionTests : IClassFixture<AppSession>
 		Assert.Contains("SHEET Select an action: [Pedir presupuesto] [Llamar a un agente] [Cancel]", app.Do("back", "tap Terceros ampliado"));
 		app.Do("answer Llamar a un agente");
 		Assert.StartsWith("== Terceros ampliado [WebsiteView] ==", app.Screen);
-		Assert.Contains("?actionType=3&actionLink=930000101&id=122&", app.Screen);
+		Assert.Contains("?actionType=3&actionLink=930000101&id=122&targetPage=DrateRix&", app.Screen);
 		Assert.Contains("\n   Llamar a un agente\n", app.Screen);
 
 		app.Do("back", "back", "tap Vida");

@@ -48,6 +48,27 @@ public class JobStartTests : IClassFixture<AppSession>
 		}
 	}
 
+	// Job 1: a saved password that the eClient service answers must change opens the change-password
+	// page over sign-in at start.
+	[Fact]
+	public void SavedPasswordToChangeOpensItsPageAtStart()
+	{
+		app.Restart(newHome: true);
+		app.SignIn("marta", "Marta2024", savePassword: true);
+		var database = new DrateRixDatabase();
+		var profile = database.GetProfileAsync().Result;
+		profile.Username = "pere";
+		profile.Password = "Pere2024";
+		database.SaveProfileAsync(profile).Wait();
+		app.Restart();
+
+		Assert.Equal("WebsiteView", app.Page);
+		Assert.Contains("/DEMO/eClient/ChangePassword.mvc/ChangePassword/", app.Screen);
+		Assert.Contains("Pere Roca (pere)", app.Screen);
+		app.Do("back");
+		Assert.Equal("\"pere\"", app.Text("UsernameEntry"));
+	}
+
 	// Job 2: empty fields, a short password and wrong credentials show their labels; a disabled
 	// client gets its alert; a password that must change opens its page in the session; a good
 	// sign-in opens the main view and stores the profile, so the next start asks to sign in.

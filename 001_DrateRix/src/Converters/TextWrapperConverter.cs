@@ -41,9 +41,8 @@ namespace DrateRix.Converters
                 }
             }
             var resultString = wrappedText.ToString();
-            // Strips the last line break that AppendLine added, which is two characters only when
-            // the platform newline is "\r\n".
-            return resultString.Substring(0, resultString.Length - 2);
+            // Strips the last line break that AppendLine added; blank text gives an empty string.
+            return resultString.TrimEnd('\r', '\n');
         }
 
         /// <summary>

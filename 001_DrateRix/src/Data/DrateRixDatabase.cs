@@ -1,6 +1,7 @@
 using DrateRix.Enums;
 using DrateRix.Helpers;
 using DrateRix.Models;
+using Newtonsoft.Json;
 using SQLite;
 using System;
 using System.Collections.Generic;
@@ -20,8 +21,18 @@ namespace DrateRix.Data
 		private static readonly Type[] Tables =
 		{
 			typeof(Profile), typeof(Configuration), typeof(Office), typeof(Phone), typeof(Alert), typeof(Policy), typeof(PolicyRisk),
-			typeof(Receipt), typeof(Claim), typeof(Request), typeof(NewClaim), typeof(NewClaimImage)
+			typeof(Receipt), typeof(Claim), typeof(Request), typeof(NewClaim), typeof(NewClaimImage), typeof(StoredProducts)
 		};
+
+		/// <summary>
+		/// The last products read, kept as their JSON: their sub-products and actions fit no table.
+		/// </summary>
+		class StoredProducts
+		{
+			[PrimaryKey]
+			public int Id { get; set; }
+			public string Json { get; set; }
+		}
 
 		private readonly SQLiteAsyncConnection _connection;
 
@@ -108,12 +119,15 @@ namespace DrateRix.Data
 			return Replace(phones);
 		}
 
-		/// <summary>
-		/// Products are not kept (their sub-products and actions fit no table), so offline there are none.
-		/// </summary>
-		public Task<IEnumerable<Product>> GetProductsAsync()
+		public async Task<IEnumerable<Product>> GetProductsAsync()
 		{
-			return Task.FromResult(Enumerable.Empty<Product>());
+			var stored = await _connection.Table<StoredProducts>().FirstOrDefaultAsync();
+			return stored == null ? Enumerable.Empty<Product>() : JsonConvert.DeserializeObject<List<Product>>(stored.Json);
+		}
+
+		public Task RefreshProductsAsync(IEnumerable<Product> products)
+		{
+			return Replace(new[] { new StoredProducts { Json = JsonConvert.SerializeObject(products) } });
 		}
 
 		#endregion

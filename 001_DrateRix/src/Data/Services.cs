@@ -182,6 +182,11 @@ namespace DrateRix.Data
 				{
 					products = await _drateRixServices.GetProductsAsync(_configuration.CompanyCode);
 				}
+
+				if (products != null)
+				{
+					await _database.RefreshProductsAsync(products);
+				}
 			}
 			return products;
 		}

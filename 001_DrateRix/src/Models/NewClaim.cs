@@ -67,10 +67,10 @@ namespace DrateRix.Models
                 // Setting null leaves the previously copied values in place; only another non-null
                 // policy overwrites them.
                 if (value != null) {
-                    SetProperty(ref _policyId, value.Id);
-                    SetProperty(ref _policyNumber, value.PolicyNumber);
-                    SetProperty(ref _policyCompany, value.Company);
-                    SetProperty(ref _policyExpiration, value.Expiration);
+                    SetProperty(ref _policyId, value.Id, nameof(PolicyId));
+                    SetProperty(ref _policyNumber, value.PolicyNumber, nameof(PolicyNumber));
+                    SetProperty(ref _policyCompany, value.Company, nameof(PolicyCompany));
+                    SetProperty(ref _policyExpiration, value.Expiration, nameof(PolicyExpiration));
                 }
             }
         }
@@ -102,9 +102,9 @@ namespace DrateRix.Models
             set {
                 SetProperty(ref _policyRisk, value);
                 if (value != null) {
-                    SetProperty(ref _riskType, value.Type);
-                    SetProperty(ref _riskName, value.Risk);
-                    SetProperty(ref _riskDescription, value.RawDescription);
+                    SetProperty(ref _riskType, value.Type, nameof(RiskType));
+                    SetProperty(ref _riskName, value.Risk, nameof(RiskName));
+                    SetProperty(ref _riskDescription, value.RawDescription, nameof(RiskDescription));
                 }
             }
         }

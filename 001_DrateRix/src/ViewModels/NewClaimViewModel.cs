@@ -97,6 +97,7 @@ namespace DrateRix.ViewModels
             }
             catch
             {
+                id = -1;
             }
             return id;
         }

@@ -44,8 +44,8 @@ namespace DrateRix.ViewModels
         }
 
         /// <summary>
-        /// This method blocks the calling thread on .Result until the offices have loaded. If the
-        /// load throws, the exception reaches the catch blocks wrapped in an AggregateException.
+        /// This method blocks the calling thread until the offices have loaded. If the load throws,
+        /// the exception reaches the catch blocks as it was thrown.
         /// Its CanExecute is never false, so ChangeCanExecute here only notifies bindings.
         /// </summary>
         public void ExecuteLoadOfficesCommand()
@@ -62,7 +62,7 @@ namespace DrateRix.ViewModels
             {
                 Message = string.Empty;
                 Offices.Clear();
-                foreach (var office in Task.Run(() => new Services().GetOfficesAsync()).Result)
+                foreach (var office in Task.Run(() => new Services().GetOfficesAsync()).GetAwaiter().GetResult())
                 {
                     Offices.Add(office);
                 }

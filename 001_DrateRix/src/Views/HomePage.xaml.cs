@@ -254,7 +254,7 @@ namespace DrateRix.Views
         {
             int alertsCount = 0;
 
-            AlertsIcon.Icon = null;
+            Device.BeginInvokeOnMainThread(() => AlertsIcon.Icon = null);
 
             if (!precalculatedAlertCount.HasValue)
             {

@@ -154,43 +154,43 @@ namespace DrateRix.Views
 
             if (changePassword)
             {
-                Task.Run(() => DoChangePassword());
+                Device.BeginInvokeOnMainThread(async () => await DoChangePassword());
             }
         }
 
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             base.OnAppearing();
             GAService.TrackPage(this.GetType().Name);
 
-            var result = Task.Run(() => LoadLimitacionesLogin(this.BrokerageEntry.Text)).Result;
+            var result = await LoadLimitacionesLogin(this.BrokerageEntry.Text);
         }
 
-        void OnBrokerageEntryCompleted(object sender, EventArgs e)
+        async void OnBrokerageEntryCompleted(object sender, EventArgs e)
         {
             if (App.CurrentApp.IsRegisterMode)
                 this.VATEntry.Focus();
             else
                 this.UsernameEntry.Focus();
 
-            var result = Task.Run(() => LoadLimitacionesLogin(this.BrokerageEntry.Text)).Result;
+            var result = await LoadLimitacionesLogin(this.BrokerageEntry.Text);
         }
 
-        void OnVATEntryCompleted(object sender, EventArgs e)
+        async void OnVATEntryCompleted(object sender, EventArgs e)
         {
             this.PasswordEntry.Focus();
 
-            var result = Task.Run(() => LoadLimitacionesLogin(this.BrokerageEntry.Text)).Result;
+            var result = await LoadLimitacionesLogin(this.BrokerageEntry.Text);
         }
 
-        void OnUsernameEntryCompleted(object sender, EventArgs e)
+        async void OnUsernameEntryCompleted(object sender, EventArgs e)
         {
             this.PasswordEntry.Focus();
 
-            var result = Task.Run(() => LoadLimitacionesLogin(this.BrokerageEntry.Text)).Result;
+            var result = await LoadLimitacionesLogin(this.BrokerageEntry.Text);
         }
 
-        void OnPasswordEntryCompleted(object sender, EventArgs e)
+        async void OnPasswordEntryCompleted(object sender, EventArgs e)
         {
             if (App.CurrentApp.IsRegisterMode)
             {
@@ -198,15 +198,15 @@ namespace DrateRix.Views
             }
             else
             {
-                var result = Task.Run(() => LoadLimitacionesLogin(this.BrokerageEntry.Text)).Result;
+                var result = await LoadLimitacionesLogin(this.BrokerageEntry.Text);
 
                 DoLogin();
             }
         }
 
-        void OnConfirmPasswordEntryCompleted(object sender, EventArgs e)
+        async void OnConfirmPasswordEntryCompleted(object sender, EventArgs e)
         {
-            var result = Task.Run(() => LoadLimitacionesLogin(this.BrokerageEntry.Text)).Result;
+            var result = await LoadLimitacionesLogin(this.BrokerageEntry.Text);
             DoLogin();
         }
 
@@ -599,9 +599,9 @@ namespace DrateRix.Views
 
 						CookieCollection cookies = new Services().GetCookies();
 						await ((Application.Current.MainPage as NavigationPage).PushAsync(new WebsiteView(uri, AppResources.ForgotPassword, cookies)));
-						await this.Navigation.PopAsync();
+						await (Application.Current.MainPage as NavigationPage).PopAsync();
                         cookies = new Services().GetCookies();
-						await this.Navigation.PushAsync(new WebsiteView(uri, AppResources.ForgotPassword, cookies));
+						await (Application.Current.MainPage as NavigationPage).PushAsync(new WebsiteView(uri, AppResources.ForgotPassword, cookies));
 					}
 					else
 					{

@@ -135,8 +135,8 @@ namespace DrateRix.Views
                 {
                     var geoLocator = DependencyService.Get<IGeolocator>();
 
-                    // Both early exits reset GeoLocate, so the claim never keeps the flag without
-                    // coordinates.
+                    // Both early exits and a failed request reset GeoLocate, so the claim never keeps
+                    // the flag without coordinates.
                     if (!geoLocator.IsGeolocationAvailable)
                     {
                         ((NewClaimViewModel)this.BindingContext).NewClaim.GeoLocate = false;
@@ -169,7 +169,10 @@ namespace DrateRix.Views
                 }
                 catch (Exception ex)
                 {
-                    // Any exception is shown as a signal problem, with its message appended.
+                    // Any exception is shown as a signal problem, with its message appended; the
+                    // claim keeps no flag without coordinates.
+                    DependencyService.Get<IGeolocator>().PositionError -= GeoLocator_PositionError;
+                    ((NewClaimViewModel)this.BindingContext).NewClaim.GeoLocate = false;
                     await DisplayAlert(AppResources.ErrorTitle, String.Format(AppResources.Culture, AppResources.UnableToGeolocate, AppResources.NotEnoughSignal + ". " + ex.Message), AppResources.OKButton);
                 }
 

@@ -79,8 +79,8 @@ namespace DrateRix.Views
                 {
                     var geoLocator = DependencyService.Get<IGeolocator>();
 
-                    // When geolocation is unavailable or turned off, GeoLocate is reset so the
-                    // claim does not ask for coordinates it never got.
+                    // When geolocation is unavailable, turned off or fails, GeoLocate is reset so
+                    // the claim does not ask for coordinates it never got.
                     if (!geoLocator.IsGeolocationAvailable)
                     {
                         ((NewClaimViewModel)this.BindingContext).NewClaim.GeoLocate = false;
@@ -115,7 +115,9 @@ namespace DrateRix.Views
                 catch (Exception ex)
                 {
                     // Every exception is reported as a signal problem, with the exception message
-                    // added to the text.
+                    // added to the text; the claim keeps no flag without coordinates.
+                    DependencyService.Get<IGeolocator>().PositionError -= GeoLocator_PositionError;
+                    ((NewClaimViewModel)this.BindingContext).NewClaim.GeoLocate = false;
                     await DisplayAlert(AppResources.ErrorTitle, String.Format(AppResources.Culture, AppResources.UnableToGeolocate, AppResources.NotEnoughSignal + ". " + ex.Message), AppResources.OKButton);
                 }
 

@@ -19,7 +19,7 @@ namespace DrateRix.Views
 
         OfficesViewModel ViewModel { get { return BindingContext as OfficesViewModel; } }
 
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             base.OnAppearing();
             GAService.TrackPage(GetType().Name);
@@ -29,12 +29,12 @@ namespace DrateRix.Views
             {
                 return;
             }
-            // Wait blocks the calling thread until loading ends, so Offices and Message are final
-            // before the layout is rebuilt below.
-            Task.Run(() =>
+            // Awaited off the main thread, so Offices and Message are final before the layout is
+            // rebuilt below, and the screen is not blocked while loading.
+            await Task.Run(() =>
             {
                 ViewModel.ExecuteLoadOfficesCommand();
-            }).Wait();
+            });
             // Cleared even when loading failed, so a non-empty Message leaves the list empty
             // rather than showing stale rows.
             OfficesStackLayout.Children.Clear();

@@ -221,13 +221,13 @@ namespace DrateRix.Views
                 }
 				catch (Exception)
 				{
-					await DisplayAlert(AppResources.ErrorTitle, AppResources.ServerRequestTimeout_LoadEmpresas, AppResources.OKButton);
+					await Device.InvokeOnMainThreadAsync(() => DisplayAlert(AppResources.ErrorTitle, AppResources.ServerRequestTimeout_LoadEmpresas, AppResources.OKButton));
 				}
 
 				// The picker is refilled only when it holds fewer entries than the known list or
 				// the view model offers more.
 				if ((tomadores != null && searchCompanyPicker.Items.Count < tomadores.Count()) || (tomadores == null && ViewModel.Tomadores.Count() > 0) 
-					|| ViewModel.Tomadores.Count() > tomadores.Count())
+					|| (tomadores != null && ViewModel.Tomadores.Count() > tomadores.Count()))
 				{
 					if (ViewModel.Tomadores.Count() > searchCompanyPicker.Items.Count())
 						tomadores = ViewModel.Tomadores;

@@ -30,14 +30,18 @@ namespace DrateRix.Views
 
         PolicyViewModel ViewModel => BindingContext as PolicyViewModel;
 
+        Task _update;
+
         protected override void OnAppearing()
         {
             base.OnAppearing();
 
             GAService.TrackPage(GetType().Name);
             // Runs off the UI thread, so every change to the layout below goes through
-            // BeginInvokeOnMainThread. Each appearance rebuilds the list from scratch.
-            Task.Run(UpdateRisksAndCoverages);
+            // BeginInvokeOnMainThread. Each appearance rebuilds the list from scratch, unless the
+            // rebuild of an earlier one is still running.
+            if (_update == null || _update.IsCompleted)
+                _update = Task.Run(UpdateRisksAndCoverages);
         }
 
         async Task UpdateRisksAndCoverages()

@@ -121,7 +121,7 @@ namespace DrateRix.Views
                 if (actionType == 4)
                     actionLink = "";
                 var pageNameParam = pageName;
-                if (!string.IsNullOrEmpty(pageName))
+                if (string.IsNullOrEmpty(pageName))
                     pageNameParam = "";
 
                 var eClientLink = "http://demo.eclient.example/eClient";

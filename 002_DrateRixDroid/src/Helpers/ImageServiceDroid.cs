@@ -29,9 +29,7 @@ namespace DrateRix.Droid.Helpers
                     {
                         if (bitmap != null)
                         {
-                            // Height goes into Width and Width into Height. CreateScaledBitmap
-                            // swaps them back, so the output keeps the source orientation.
-                            Size size = new Size(bitmap.GetBitmapInfo().Height, bitmap.GetBitmapInfo().Width);
+                            Size size = new Size(bitmap.GetBitmapInfo().Width, bitmap.GetBitmapInfo().Height);
                             // Picks the tighter limit. With size 1000x800 and limits 500x500, the
                             // ratio is min(0.5, 0.625) = 0.5.
                             var ratio = Math.Min(maxWidth / size.Width, maxHeight / size.Height);
@@ -58,7 +56,7 @@ namespace DrateRix.Droid.Helpers
                                 var newWidth = (int)(ratio * size.Width);
                                 var newHeight = (int)(ratio * size.Height);
 
-                                using (Bitmap scaled = Bitmap.CreateScaledBitmap(bitmap, newHeight, newWidth, true))
+                                using (Bitmap scaled = Bitmap.CreateScaledBitmap(bitmap, newWidth, newHeight, true))
                                 {
                                     using (Stream outFile = File.Create(targetFile))
                                     {

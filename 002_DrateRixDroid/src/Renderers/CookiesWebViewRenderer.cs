@@ -79,18 +79,19 @@ namespace DrateRix.Droid.Renderers
             CookieCollection cks = new CookieCollection();
             // Now we need to parse the cookies the webview has into
             // the CookieCollection
-            string[] cookiePairs = !string.IsNullOrEmpty(cookies) ? cookies.Split('&') : new string[0];
+            string[] cookiePairs = !string.IsNullOrEmpty(cookies) ? cookies.Split(';') : new string[0];
             foreach (string cookie in cookiePairs)
             {
-                string[] pair = cookie.Split('=');
+                string[] pair = cookie.Trim().Split('=');
                 // when logging in with wordpress com, looks like we are getting a
                 // "path" cookie returned, need to sanitize it. Otherwise
                 // the cookie validation fails silently
                 if (pair[0].Contains(":"))
                     pair[0] = pair[0].Substring(0, pair[0].IndexOf(":"));
 
-                // Only the part after the first '=' is kept, so "a=b=c" yields Value "b".
-                Cookie ck = new Cookie { Name = pair[0], Value = pair[1] };
+                // Only the part after the first '=' is kept, so "a=b=c" yields Value "b"; a name
+                // alone yields an empty Value.
+                Cookie ck = new Cookie { Name = pair[0], Value = pair.Length > 1 ? pair[1] : "" };
                 cks.Add(ck);
             }
             // Raised on every finished page, including redirects, with cookies read for that URL
