@@ -167,11 +167,12 @@ namespace DrateRix.Views
                 });
             }
 
-            // Comprobar el perfil del usuario
-            Task.Run(() =>
+            // Comprobar el perfil del usuario, once the main view holding this page is shown: without
+            // it UpdateProfile leaves the user's name empty
+            Device.BeginInvokeOnMainThread(() => Task.Run(() =>
             {
                 return DrateRix.App.CurrentApp.UpdateProfile(true);
-            });
+            }));
 
             Task.Run(this.UpdateAlerts);
             Task.Run(this.LoadOfflineData);
