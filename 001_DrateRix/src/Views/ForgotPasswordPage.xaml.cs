@@ -52,9 +52,9 @@ namespace DrateRix.Views
 
         private async Task<bool> Register(string company)
         {
-            var authenticationService = new DrateRixServices(Constants.DrateRixServicesUrl);
+            var drateRixServices = new DrateRixServices(Constants.DrateRixServicesUrl);
 
-            var configuration = await authenticationService.GetConfigurationAsync(company);
+            var configuration = await drateRixServices.GetConfigurationAsync(company);
 
             if(configuration != null)
             {
@@ -85,9 +85,9 @@ namespace DrateRix.Views
 				var authenticationService = new BrokerageServices(App.CurrentApp.Configuration.ServicesUrl);
 				authenticationService.ResetCookies();
 
-				string b = await authenticationService.AutoRegister(company, vat, password, culture);
+				string autoRegisterResult = await authenticationService.AutoRegister(company, vat, password, culture);
 
-				switch (b)
+				switch (autoRegisterResult)
 				{
 					case "302":
 						numError = 0;
@@ -100,8 +100,8 @@ namespace DrateRix.Views
 					case "5":
 					case "6":
 					case "7":
-						int.TryParse(b, out int i);
-						numError = i;
+						int.TryParse(autoRegisterResult, out int resultCode);
+						numError = resultCode;
 						break;
 				}
 			}

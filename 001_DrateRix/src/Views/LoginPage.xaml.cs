@@ -510,7 +510,7 @@ namespace DrateRix.Views
                     }
                     if(profile == null)
                     {
-                        var servicesES = new Services();
+                        var services = new Services();
                         if (App.CurrentApp.Profile == null || App.CurrentApp.Profile.Id == null)
                         {
                             App.CurrentApp.MustRelogin = true;
@@ -522,10 +522,10 @@ namespace DrateRix.Views
                             App.CurrentApp.Profile.SavePassword = savePassword;
                         }
 
-                        App.CurrentApp.Profile = profile = await servicesES.GetProfile();
+                        App.CurrentApp.Profile = profile = await services.GetProfile();
 
                         if (App.CurrentApp.IsRegisterMode)
-                            await servicesES.PostProfileAsync(profile);
+                            await services.PostProfileAsync(profile);
                     }
 
 					profile.Company = company;

@@ -49,11 +49,11 @@ namespace DrateRix.Views
 
             // SaveClaim returns -1 when the claim could not be prepared. Any other value is passed
             // to SendClaim.
-            int idFoto = await ViewModel.SaveClaim();
+            int newClaimId = await ViewModel.SaveClaim();
 
             // On a failed save the indicators are hidden before returning, and nothing is sent and
             // no page is popped.
-            if (idFoto == -1)
+            if (newClaimId == -1)
             {
                 indicatorContainer.IsVisible = false;
                 activityIndicator.IsRunning = false;
@@ -68,7 +68,7 @@ namespace DrateRix.Views
                 return;
             }
 
-            var result = await ViewModel.SendClaim(idFoto);
+            var result = await ViewModel.SendClaim(newClaimId);
 
             // The offline status is refreshed after the send attempt, whatever its result, and
             // before the indicators are hidden.

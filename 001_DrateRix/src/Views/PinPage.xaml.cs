@@ -148,12 +148,12 @@ namespace DrateRix.Views
                 else
                 {
                     var brokeragePinServices = new Data.BrokerageServices(App.CurrentApp.Configuration.ServicesUrl);
-                    var Password = await brokeragePinServices.Login(BrokerageEntry.Text, VATEntry.Text, PasswordEntry.Text, AppResources.Culture.Name);
+                    var resultLogin = await brokeragePinServices.Login(BrokerageEntry.Text, VATEntry.Text, PasswordEntry.Text, AppResources.Culture.Name);
 
                     // A full login is still needed after the PIN check, and it signals success
                     // with the same "302" string. Any other value goes to message 999 with the
                     // brokerage and VAT, not the PIN.
-                    if (Password != "302")
+                    if (resultLogin != "302")
                     {
                         Application.Current.MainPage = new NavigationPage(new MsgPage("PinPage", 999, BrokerageEntry.Text, VATEntry.Text));
                     }
@@ -209,20 +209,20 @@ namespace DrateRix.Views
 
             catch (Exception exception)
             {
-                string Exception;
+                string strErr;
 
                 // A failed DNS lookup only appears in the message text, so the text is matched to
                 // show a no-connection message.
                 if (exception.Message.Contains("NameResolutionFailure"))
                 {
-                    Exception = AppResources.NoConnectionAvailable;
+                    strErr = AppResources.NoConnectionAvailable;
                 }
                 else
                 {
-                    Exception = string.Format(AppResources.UnableToLogin, exception.Message);
+                    strErr = string.Format(AppResources.UnableToLogin, exception.Message);
                 }
 
-                await DisplayAlert(AppResources.ErrorTitle, Exception, AppResources.OKButton);
+                await DisplayAlert(AppResources.ErrorTitle, strErr, AppResources.OKButton);
             }
             
 
@@ -237,9 +237,9 @@ namespace DrateRix.Views
         /// Returns 0 when the PIN is accepted, 0 to 7 as the server's own code, or null for any
         /// other response. Configuration must be loaded before ServicesUrl is read.
         /// </summary>
-        private async Task<int?> AutoLoginPinValidation(string brokerageEntry, string passwordEntry, string vATEntry, string pINEntry)
+        private async Task<int?> AutoLoginPinValidation(string brokerageEntry, string passwordEntry, string vatEntry, string pinEntry)
         {
-            int? numError = default(int?);
+            int? numError = null;
 
             if (App.CurrentApp.Configuration == null)
             {
@@ -251,7 +251,7 @@ namespace DrateRix.Views
             // Clears stored cookies so the PIN check does not reuse session state from an earlier
             // request.
             brokerageServices.ResetCookies();
-            var validationPinUserResponse = await brokerageServices.AutoLoginPinValidation(brokerageEntry, passwordEntry, vATEntry, pINEntry, AppResources.Culture.Name);
+            var validationPinUserResponse = await brokerageServices.AutoLoginPinValidation(brokerageEntry, passwordEntry, vatEntry, pinEntry, AppResources.Culture.Name);
 
             // The server answers with a status string. "302" means the PIN was accepted and maps
             // to 0, "0" to "7" map to the same number as an error code, and any other answer
