@@ -130,7 +130,7 @@ namespace DrateRix.Data
 
 		public async Task ResetAlertsCountAsync(string company, string username, string password)
 		{
-			var json = await PostJson(string.Format("api/Alerts/ResetAlertsCount?companyCode={0}&username={1}&password={2}", EscapeQueryValue(company), EscapeQueryValue(username), EscapeQueryValue(password)), null);
+			await PostJson(string.Format("api/Alerts/ResetAlertsCount?companyCode={0}&username={1}&password={2}", EscapeQueryValue(company), EscapeQueryValue(username), EscapeQueryValue(password)), null);
 		}
 
 		private static string EscapeQueryValue(string value)
@@ -161,7 +161,7 @@ namespace DrateRix.Data
 			registration.Add("Client", client);
 			registration.Add("Device", device);
 
-			var json = await PostJson("api/Devices/RegisterDevice", new StringContent(registration.ToString(), Encoding.UTF8, "application/json"));
+			await PostJson("api/Devices/RegisterDevice", new StringContent(registration.ToString(), Encoding.UTF8, "application/json"));
 		}
 
 		#endregion

@@ -160,7 +160,7 @@ namespace DrateRix.ViewModels
                 }
 
                 await new Services().PostProfileAsync(Profile);
-				((App)Application.Current).Profile = Profile;
+				App.CurrentApp.Profile = Profile;
 
 				// Hack for UWP
 				if (Device.RuntimePlatform == "UWP" && !string.IsNullOrEmpty(Profile.Language))

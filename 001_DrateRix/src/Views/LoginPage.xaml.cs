@@ -32,10 +32,7 @@ namespace DrateRix.Views
         {
             InitializeComponent();
 
-            string deviceVersion = string.Empty;
-
-            deviceVersion = DependencyService.Get<IPlatformVersionInfo>().GetOSVersion();
-            this.Version.Text = deviceVersion;
+            this.Version.Text = DependencyService.Get<IPlatformVersionInfo>().GetOSVersion();
 
             App.CurrentApp.IsRegisterMode = registerMode;
             _registerMode = registerMode;
@@ -163,7 +160,7 @@ namespace DrateRix.Views
             base.OnAppearing();
             GAService.TrackPage(this.GetType().Name);
 
-            var result = await LoadLimitacionesLogin(this.BrokerageEntry.Text);
+            await LoadLimitacionesLogin(this.BrokerageEntry.Text);
         }
 
         async void OnBrokerageEntryCompleted(object sender, EventArgs e)
@@ -173,21 +170,21 @@ namespace DrateRix.Views
             else
                 this.UsernameEntry.Focus();
 
-            var result = await LoadLimitacionesLogin(this.BrokerageEntry.Text);
+            await LoadLimitacionesLogin(this.BrokerageEntry.Text);
         }
 
         async void OnVATEntryCompleted(object sender, EventArgs e)
         {
             this.PasswordEntry.Focus();
 
-            var result = await LoadLimitacionesLogin(this.BrokerageEntry.Text);
+            await LoadLimitacionesLogin(this.BrokerageEntry.Text);
         }
 
         async void OnUsernameEntryCompleted(object sender, EventArgs e)
         {
             this.PasswordEntry.Focus();
 
-            var result = await LoadLimitacionesLogin(this.BrokerageEntry.Text);
+            await LoadLimitacionesLogin(this.BrokerageEntry.Text);
         }
 
         async void OnPasswordEntryCompleted(object sender, EventArgs e)
@@ -198,7 +195,7 @@ namespace DrateRix.Views
             }
             else
             {
-                var result = await LoadLimitacionesLogin(this.BrokerageEntry.Text);
+                await LoadLimitacionesLogin(this.BrokerageEntry.Text);
 
                 DoLogin();
             }
@@ -206,7 +203,7 @@ namespace DrateRix.Views
 
         async void OnConfirmPasswordEntryCompleted(object sender, EventArgs e)
         {
-            var result = await LoadLimitacionesLogin(this.BrokerageEntry.Text);
+            await LoadLimitacionesLogin(this.BrokerageEntry.Text);
             DoLogin();
         }
 

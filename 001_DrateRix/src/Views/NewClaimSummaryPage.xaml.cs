@@ -72,7 +72,7 @@ namespace DrateRix.Views
 
             // The offline status is refreshed after the send attempt, whatever its result, and
             // before the indicators are hidden.
-            await ((App)App.Current).UpdateOfflineStatus();
+            await App.CurrentApp.UpdateOfflineStatus();
 
             indicatorContainer.IsVisible = false;
             activityIndicator.IsRunning = false;

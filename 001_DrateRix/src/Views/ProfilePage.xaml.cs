@@ -42,9 +42,7 @@ namespace DrateRix.Views
 				})
 			});
 
-			var strVersion = string.Empty;
-			strVersion = DependencyService.Get<IPlatformVersionInfo>().GetOSVersion();
-			Version.Text = strVersion;
+			Version.Text = DependencyService.Get<IPlatformVersionInfo>().GetOSVersion();
 		}
 
 		ProfileViewModel ViewModel
@@ -86,7 +84,7 @@ namespace DrateRix.Views
 			await ViewModel.SaveProfile();
 
 			// The app profile is refreshed after saving so other screens see the new values.
-			await ((App)App.Current).UpdateProfile(false);
+			await App.CurrentApp.UpdateProfile(false);
 
 			if (languageWarning)
 			{
@@ -106,7 +104,7 @@ namespace DrateRix.Views
 			// Toasts are used only on Android and iOS; other platforms get a modal alert instead.
 			if (Xamarin.Forms.Device.RuntimePlatform == "Android" || Xamarin.Forms.Device.RuntimePlatform == "iOS")
 			{
-				var result = await toastNotificator.Notify(ToastNotificationType.Success,
+				await toastNotificator.Notify(ToastNotificationType.Success,
 				DrateRix.Resources.AppResources.SaveProfileTitle, DrateRix.Resources.AppResources.SaveProfileText, TimeSpan.FromSeconds(5));
 			}
 			else
