@@ -254,13 +254,13 @@ namespace DrateRix.Views
 		}
 
 		/// <summary>
-		/// Text longer than length + 3 is cut to 24 characters plus "..."; with 24, a 28-character
+		/// Text longer than length + 3 is cut to length characters plus "..."; with 24, a 28-character
 		/// name becomes 27 characters. Listar strips the "..." before filtering.
 		/// </summary>
 		private string CutString(string description, int length)
 		{
 			if (!String.IsNullOrEmpty(description) && description.Length > length + 3)
-				return description.Substring(0, 24) + "...";
+				return description.Substring(0, length) + "...";
 
 			return description;
 		}
