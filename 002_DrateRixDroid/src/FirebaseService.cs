@@ -111,7 +111,7 @@ namespace DrateRix.Droid
                 string pnsHandle = regDevice.PNSHandle;
                 // The template registration reuses the handle returned by the native registration,
                 // so it must come second.
-                TemplateRegistration regTemplate = hub.RegisterTemplate(pnsHandle, "defaultTemplate", Constants.FCMTemplateBody, subs.ToArray());
+                hub.RegisterTemplate(pnsHandle, "defaultTemplate", Constants.FCMTemplateBody, subs.ToArray());
 
             }
             catch (Exception ex)

@@ -14,9 +14,8 @@ namespace DrateRix.Droid.Effects
         /// </summary>
         public bool OnTouch(View v, MotionEvent e)
         {
-            if (v is EditText)
+            if (v is EditText et)
             {
-                var et = (EditText)v;
                 if (e.Action == MotionEventActions.Up)
                 {
                     // Index 2 of GetCompoundDrawables is the right drawable. The check compares

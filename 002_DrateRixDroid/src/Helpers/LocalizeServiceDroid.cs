@@ -57,10 +57,7 @@ namespace DrateRix.Droid.Helpers
                 }
             }                
             
-            netLanguage = result;
-
-            CultureInfo ci = new CultureInfo(netLanguage);
-            return ci;
+            return new CultureInfo(result);
         }
     }
 }
